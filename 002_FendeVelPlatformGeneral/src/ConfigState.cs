@@ -1,0 +1,13 @@
+namespace FendeVel.Platform.General
+{
+  /// <summary>
+  /// State of a configuration entry; None is the zero value.
+  /// </summary>
+  public enum ConfigState
+  {
+    None,
+    New,
+    Read,
+    Drop
+  }
+}
