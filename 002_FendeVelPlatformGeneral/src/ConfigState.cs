@@ -8,6 +8,10 @@ namespace FendeVel.Platform.General
     None,
     New,
     Read,
-    Drop
+    Drop,
+    Modify = Read,
+    Update = Read,
+    Remove = Drop,
+    Removed = Drop
   }
 }

@@ -20,6 +20,8 @@ namespace FendeVel.Platform.General
     ProperCase = 4,
     RemoveWhiteSpace = 8,
     RemoveUnderScore = 16,  // Remove underscores completely
-    AddWhiteSpace = 32      // Add space between case changes: "whiteSpace" changes to "white Space"
+    AddWhiteSpace = 32,     // Add space between case changes: "whiteSpace" changes to "white Space"
+    NameCase = 64,          // First letter upper, the rest lower: "GRANT" changes to "Grant"
+    DelimitedLowerTitle = LowerCase | AddWhiteSpace  // "DataService" changes to "data service"
   }
 }
