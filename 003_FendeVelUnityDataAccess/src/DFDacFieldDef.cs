@@ -185,6 +185,16 @@ namespace FendeVel.Unity.DataAccess
                     return retStr;
                 }
             }
+            set
+            {
+                unsafe
+                {
+                    if (mFieldDef == null)
+                        throw new IxroRelException("NoDacFieldDef");
+
+                    mFieldDef->name.set(value);
+                }
+            }
         }
 
         public virtual DFDataTypes Type
@@ -281,6 +291,16 @@ namespace FendeVel.Unity.DataAccess
                     return retStr;
                 }
             }
+            set
+            {
+                unsafe
+                {
+                    if (mFieldDef == null)
+                        throw new IxroRelException("NoDacFieldDef");
+
+                    mFieldDef->override_def.set(value);
+                }
+            }
         }
 
         public virtual bool UseODBCDef
@@ -323,6 +343,16 @@ namespace FendeVel.Unity.DataAccess
                     reset(retVal);
 
                     return retStr;
+                }
+            }
+            set
+            {
+                unsafe
+                {
+                    if (mFieldDef == null)
+                        throw new IxroRelException("NoDacFieldDef");
+
+                    mFieldDef->ODBCDef.set(value);
                 }
             }
         }

@@ -74,6 +74,30 @@ namespace FendeVel.Unity.DataAccess
             }
         }
 
+        public virtual string StringValue
+        {
+            get
+            {
+                unsafe
+                {
+                    if( mRealNum == null )
+                        throw new IxroRelException("NoRealNum");
+
+                    return mRealNum->getStringValue();
+                }
+            }
+            set
+            {
+                unsafe
+                {
+                    if( mRealNum == null )
+                        throw new IxroRelException("NoRealNum");
+
+                    mRealNum->setValue(value);
+                }
+            }
+        }
+
         // IComparable methods
         public virtual int CompareTo(Object obj)
         {
@@ -107,9 +131,6 @@ namespace FendeVel.Unity.DataAccess
             return( CompareTo( obj ) == 0 );
         }
 
-        /// <summary>
-        /// StringValue is declared in another part of this partial class.
-        /// </summary>
         public override string ToString()
         {
             return this.StringValue;
@@ -120,6 +141,17 @@ namespace FendeVel.Unity.DataAccess
             // Pass true to get deterministic cleanup
             Dispose( true );
             GC.SuppressFinalize( this );
+        }
+
+        /// <summary>
+        /// The native value belongs to its cursor, so it is only let go here.
+        /// </summary>
+        protected virtual void Dispose( bool disposing )
+        {
+            unsafe
+            {
+                mRealNum = null;
+            }
         }
     }
 }

@@ -105,7 +105,16 @@ namespace FendeVel.Unity.DataAccess
         /// <summary>
         /// Unique is zero and so is the default value of a field of this type.
         /// </summary>
-        Unique, All
+        Unique, All,
+
+        /// <summary>
+        /// The numbering starts at 1 and is not the raw ODBC constant values.
+        /// </summary>
+        SQL_INDEX_ALL = 1,
+        SQL_INDEX_CLUSTERED = 2,
+        SQL_INDEX_HASHED = 3,
+        SQL_INDEX_OTHER = 4,
+        SQL_STATISTIC_ALL_DEFAULT = 5
     }
 
 
@@ -122,7 +131,13 @@ namespace FendeVel.Unity.DataAccess
         /// <summary>
         /// Quick is zero and so is the default value of a field of this type.
         /// </summary>
-        Quick, Ensure
+        Quick, Ensure,
+
+        /// <summary>
+        /// These values are not contiguous with the index types.
+        /// </summary>
+        SQL_QUICK = 7,
+        SQL_ENSURE = 8
     }
 
 
@@ -138,6 +153,12 @@ namespace FendeVel.Unity.DataAccess
         /// neither member.
         /// </summary>
         BestRowID = 1,
-        RowVerify = 2
+        RowVerify = 2,
+
+        /// <summary>
+        /// The values start at 1.
+        /// </summary>
+        Row = 1,
+        Scroll = 2
     }
 }

@@ -3,36 +3,6 @@ namespace FendeVel.Unity.DataAccess
     using System;
 
     /// <summary>
-    /// The numbering starts at 1 and is not the raw ODBC constant values.
-    /// </summary>
-    public enum StatisticsIndexTypes
-    {
-        SQL_INDEX_ALL = 1,
-        SQL_INDEX_CLUSTERED = 2,
-        SQL_INDEX_HASHED = 3,
-        SQL_INDEX_OTHER = 4,
-        SQL_STATISTIC_ALL_DEFAULT = 5
-    };
-
-    public enum StatisticsSearchTypes
-    {
-        /// <summary>
-        /// These values are not contiguous with the index types.
-        /// </summary>
-        SQL_QUICK = 7,
-        SQL_ENSURE = 8
-    };
-
-    public enum SpecialColumnIDTypes
-    {
-        /// <summary>
-        /// The values start at 1.
-        /// </summary>
-        Row = 1,
-        Scroll = 2
-    }
-
-    /// <summary>
     /// Summary description for IDFConnection.
     /// </summary>
     public interface IDFConnection /* Common */

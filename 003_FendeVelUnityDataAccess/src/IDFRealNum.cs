@@ -1,24 +1,23 @@
 namespace FendeVel.Unity.DataAccess
 {
-    using System;
-
     /// <summary>
-    ///		Summary description for IDFRealNum.
+    /// Provides functionality for handling REAL numbers (number types with a decimal point).
     /// </summary>
     public interface IDFRealNum
     {
         /// <summary>
-        /// Both views read and write the same native value.
+        /// Get and sets the underlying value as a STRING data type.
         /// </summary>
-        Int64 Int64Value
-        {
-            get;
-            set;
-        }
-        double DoubleValue
-        {
-            get;
-            set;
-        }
+        string StringValue { get; set; }
+
+        /// <summary>
+        /// Gets and sets the underlying value as an Int64 data type.
+        /// </summary>
+        long Int64Value { get; set; }
+
+        /// <summary>
+        /// Gets and sets the underlying value as a DOUBLE data type.
+        /// </summary>
+        double DoubleValue { get; set; }
     }
 }

@@ -35,7 +35,12 @@ namespace FendeVel.Unity.DataAccess
 		Null = 0,
 		ODBC = 1,
 		DFTK = 2,
-		SQLITE = 3
+		SQLITE = 3,
+		/// <summary>
+		/// Federation server sources, as the admin part names them.
+		/// </summary>
+		DBMS = DFTK,
+		Enterprise = DFTK
 	}
 
 	public enum DatabaseEngineTypes
