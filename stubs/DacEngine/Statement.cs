@@ -179,6 +179,14 @@ namespace DacEngine
             }
         }
 
+        /// <summary>
+        /// Only INSERT and UPDATE give their fields markers.
+        /// </summary>
+        private int FieldMarkers
+        {
+            get { return (mType == 1 || mType == 2) ? mFields.Count : 0; }
+        }
+
         public bool Prepare(int bulkRows)
         {
             if (mType == 1 && mFields.Count == 0 || mType == 2 && mFields.Count == 0)
@@ -212,7 +220,7 @@ namespace DacEngine
             {
                 return false;
             }
-            if (param < 1 || param > mFields.Count)
+            if (param < 1 || param > FieldMarkers)
             {
                 Error = "No field parameter " + param + ".";
                 return false;
@@ -231,7 +239,7 @@ namespace DacEngine
                 Error = "No filter parameter " + param + ".";
                 return false;
             }
-            return Statement.SetParameter(mBulkRow, mFields.Count + param, value) || Fail();
+            return Statement.SetParameter(mBulkRow, FieldMarkers + param, value) || Fail();
         }
 
         private bool Fail()
