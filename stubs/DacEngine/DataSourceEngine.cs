@@ -14,11 +14,6 @@ namespace DacEngine
     {
         public const int Null = 0, Odbc = 1, Dftk = 2, Sqlite = 3;
 
-        /// <summary>
-        /// Opens a federation server connection; set by the TKTS driver.
-        /// </summary>
-        public static Func<string, ConnectString, EngineConnection> TktsDriver;
-
         private static readonly Dictionary<string, string> s_cache = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public DataSourceEngine(int type)
@@ -155,14 +150,14 @@ namespace DacEngine
         }
 
         /// <summary>
-        /// Rows of NAME, DESCRIPTION, TYPE, CREDENTIALS_FLAG, USER_DESCRIPTION: the registered data
-        /// sources of type, all of them for Null. USER_DESCRIPTION holds the custom value.
+        /// Rows of NAME, DESCRIPTION (the printable connect string), TYPE, CREDENTIALS_FLAG and
+        /// USER_DESCRIPTION: the registered data sources of type, all of them for Null.
         /// </summary>
         public EngineCursor List(int type)
         {
             List<object[]> rows = Store.Read<RegisteredDsn>(Store.RegisteredFile(null))
                 .Where(p => type == Null || p.Value.Type == type).OrderBy(p => p.Key, StringComparer.OrdinalIgnoreCase)
-                .Select(p => new object[] { p.Key, p.Value.Description, (long)p.Value.Type, ConnectString.Parse(p.Value.ConnectString).Has("PWD") ? 1L : 0L, p.Value.Custom })
+                .Select(p => new object[] { p.Key, Printable(p.Value.ConnectString), (long)p.Value.Type, ConnectString.Parse(p.Value.ConnectString).Has("PWD") ? 1L : 0L, p.Value.Description })
                 .ToList();
             return new EngineCursor(new[] { "NAME", "DESCRIPTION", "TYPE", "CREDENTIALS_FLAG", "USER_DESCRIPTION" }, new[] { 4, 4, 2, 2, 4 }, rows);
         }
@@ -313,12 +308,7 @@ namespace DacEngine
                     }
                     return new SqliteDriver(resolved, file);
                 }
-                if (TktsDriver == null)
-                {
-                    Fail("No TKTS driver is loaded.");
-                    return null;
-                }
-                return TktsDriver(resolved, cs);
+                return new TktsDriver(resolved, cs);
             }
             catch (Exception e)
             {
