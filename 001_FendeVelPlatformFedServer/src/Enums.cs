@@ -213,7 +213,8 @@ namespace FendeVel.Platform.FedServer
         Inherited = 1,
         Direct = 2,
         AboutToOverride = 3,
-        Overridden = 4
+        Overridden = 4,
+        Exist = Direct
     }
 
     public enum PrivilegeType

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Windows.Threading;
 using System.Xml.Serialization;
 
 using FendeVel.Iom;
@@ -249,6 +248,10 @@ namespace FendeVel.Platform.FedServer
 		public bool SetSharedLoginCredentials(string uid, string pwd)
 		{
 			bool set = false;
+			EventHandler<FSNotifyChangeArgs> taken = (sender, args) => set = args.Success;
+			NotifyChange += taken;
+			AlterServer(uid, pwd, null);
+			NotifyChange -= taken;
 			return set;
 		}
 

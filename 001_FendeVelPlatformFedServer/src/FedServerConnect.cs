@@ -304,7 +304,7 @@ namespace FendeVel.Platform.FedServer
         {
             // Each init takes a new ID, so Init or a copy construction gives the object a fresh
             // identity.
-            FedServerID = General.IDGenerator.InternalGen.NextID;
+            FedServerID = IDGenerator.InternalGen.NextID;
             Driver = "REMTS";
             Port = DefaultPort;
             Protocol = "BRIDGE";

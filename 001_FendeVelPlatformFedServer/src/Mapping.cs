@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Runtime;
 using FendeVel;
-using FendeVel.Interfaces.FederationServer;
 using FendeVel.Platform.General;
 using FendeVel.Platform.FedServer;
 

@@ -46,12 +46,9 @@ namespace DacEngine
                 }
 
                 string value;
-                if (pos < text.Length && text[pos] == '{')
+                if (pos < text.Length && (text[pos] == '{' || text[pos] == '('))
                 {
-                    int close = text.IndexOf('}', pos);
-                    close = close < 0 ? text.Length : close;
-                    value = text.Substring(pos + 1, close - pos - 1);
-                    pos = close + 1;
+                    value = Enclosed(text, ref pos);
                     int next = text.IndexOf(';', Math.Min(pos, text.Length));
                     pos = next < 0 ? text.Length : next + 1;
                 }
@@ -69,6 +66,41 @@ namespace DacEngine
             }
 
             return cs;
+        }
+
+        /// <summary>
+        /// A value in braces, where "}}" stands for "}", or in parentheses, which may nest and are
+        /// kept; pos moves past it.
+        /// </summary>
+        private static string Enclosed(string text, ref int pos)
+        {
+            StringBuilder sb = new StringBuilder();
+            bool braces = text[pos] == '{';
+            int depth = 0;
+            for (int i = braces ? pos + 1 : pos; i < text.Length; i++)
+            {
+                char ch = text[i];
+                if (braces && ch == '}' && i + 1 < text.Length && text[i + 1] == '}')
+                {
+                    sb.Append('}');
+                    i++;
+                    continue;
+                }
+                if (braces && ch == '}')
+                {
+                    pos = i + 1;
+                    return sb.ToString();
+                }
+                sb.Append(ch);
+                depth += !braces && ch == '(' ? 1 : !braces && ch == ')' ? -1 : 0;
+                if (!braces && depth == 0)
+                {
+                    pos = i + 1;
+                    return sb.ToString();
+                }
+            }
+            pos = text.Length;
+            return sb.ToString();
         }
 
         private int IndexOf(string key)
@@ -124,7 +156,8 @@ namespace DacEngine
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<string, string> e in Elements)
             {
-                string value = e.Value.IndexOfAny(new[] { ';', '{', '}' }) >= 0 ? "{" + e.Value + "}" : e.Value;
+                bool nested = e.Value.StartsWith("(") && e.Value.EndsWith(")");
+                string value = !nested && e.Value.IndexOfAny(new[] { ';', '{', '}' }) >= 0 ? "{" + e.Value.Replace("}", "}}") + "}" : e.Value;
                 sb.Append(e.Key).Append('=').Append(value).Append(';');
             }
 
