@@ -85,5 +85,103 @@ namespace FendeVel.Tests
             Assert.True(admin.Connected);
             Assert.Equal(new[] { DataHubAction.Swapped, DataHubAction.Open }, actions);
         }
+
+        private static FedServerAdmin Reloaded(AdminServer server)
+        {
+            FedServerAdmin fresh = server.Admin();
+            Assert.True(fresh.LoadDataService() && fresh.LoadCatalog() && fresh.LoadDataSource());
+            return fresh;
+        }
+
+        // A3-A9
+        [Fact]
+        public void CreateLoadAlterRenameAndDeleteItems()
+        {
+            FedServerAdmin admin = mServer.Admin();
+            string ds = Unique("ds"), cat = Unique("cat"), sch = Unique("sch"), dsn = Unique("dsn");
+
+            var service = new DataService(ds, ServiceType.MYSQL) { Catalog = cat };
+            service.Config.Add("DRIVER", "MYSQL");
+            service.Config.Add("CONOPTS", "(HOST=db; PORT=3306)");
+            Assert.True(admin.Create(service));
+            Assert.Contains(service, admin.DataServices);
+            var schema = new Schema(sch) { CatalogName = cat };
+            schema.PrimaryPath = "/data";
+            Assert.True(admin.Create(schema));
+            var source = new DataSource(dsn) { DataServiceName = ds, Description = "sales data" };
+            source.Catalog = cat;
+            source.Config.Add("TS_SQL", "YES");
+            Assert.True(admin.Create(source));
+            Assert.False(admin.Create(new DataService(ds, ServiceType.MYSQL)));
+
+            FedServerAdmin fresh = Reloaded(mServer);
+            DataService loaded = fresh.FindDataService(ds);
+            Assert.Equal(ServiceType.MYSQL, loaded.ServiceType);
+            Assert.Equal(cat, loaded.Catalog);
+            Assert.Equal("MYSQL", loaded.Config.ValueOf("DRIVER"));
+            Assert.Equal("3306", loaded.Config.Get("CONOPTS").ValueOf("PORT"));
+            Assert.Equal(ds, fresh.FindCatalog(cat).DataServiceName);
+            Assert.Equal("/data", fresh.FindSchema(cat, sch).PrimaryPath);
+            Assert.Equal("boss", fresh.FindSchema(cat, sch).UserName);
+            DataSource loadedSource = fresh.FindDataSource(dsn);
+            Assert.Equal(("sales data", cat, "boss"), (loadedSource.Description, loadedSource.Catalog, loadedSource.Owner));
+            Assert.Equal("YES", loadedSource.Config.ValueOf("TS_SQL"));
+            Assert.True(fresh.BaseServiceIsValid(loaded) || !loaded.IsBaseService);
+
+            loaded.Config.Set("DRIVER", "ODBC");
+            loaded.Config.Get("CONOPTS").State = ConfigState.Drop;
+            Assert.True(fresh.Update(loaded));
+            FedServerAdmin catalogAdmin = fresh;
+            Catalog loadedCatalog = catalogAdmin.FindCatalog(cat);
+            loadedCatalog.ExternalName = "native_db";
+            Assert.True(fresh.Update(loadedCatalog));
+            loadedSource.Description = "new text";
+            Assert.True(fresh.Update(loadedSource));
+            FedServerAdmin again = Reloaded(mServer);
+            Assert.Equal("ODBC", again.FindDataService(ds).Config.ValueOf("DRIVER"));
+            Assert.Null(again.FindDataService(ds).Config.Get("CONOPTS"));
+            Assert.Equal("native_db", again.FindCatalog(cat).ExternalName);
+            Assert.Equal("new text", again.FindDataSource(dsn).Description);
+
+            string ds2 = Unique("ds"), cat2 = Unique("cat"), sch2 = Unique("sch"), dsn2 = Unique("dsn");
+            Assert.True(again.Rename(again.FindDataService(ds), ds2));
+            Assert.Equal(ds2, again.FindCatalog(cat).DataServiceName);
+            Assert.True(again.Rename(again.FindCatalog(cat), cat2));
+            Assert.True(again.Rename(again.FindSchema(cat2, sch), sch2));
+            Assert.True(again.Rename(again.FindDataSource(dsn), dsn2));
+            FedServerAdmin renamed = Reloaded(mServer);
+            Assert.Null(renamed.FindDataService(ds));
+            Assert.Equal(ds2, renamed.FindCatalog(cat2).DataServiceName);
+            Assert.NotNull(renamed.FindSchema(cat2, sch2));
+            Assert.Equal(ds2, renamed.FindDataSource(dsn2).DataServiceName);
+
+            Assert.True(renamed.Delete(renamed.FindDataService(ds2)));
+            Assert.Null(renamed.FindCatalog(cat2));
+            Assert.Null(renamed.FindSchema(cat2, sch2));
+            FedServerAdmin gone = Reloaded(mServer);
+            Assert.Null(gone.FindDataService(ds2));
+            Assert.Null(gone.FindCatalog(cat2));
+            Assert.Null(gone.FindSchema(cat2, sch2));
+            Assert.Null(gone.FindDataSource(dsn2));
+        }
+
+        [Fact]
+        public void DeletingSingleItems()
+        {
+            FedServerAdmin admin = mServer.Admin();
+            string ds = Unique("ds"), cat = Unique("cat"), sch = Unique("sch"), dsn = Unique("dsn");
+            Assert.True(admin.Create(new DataService(ds, ServiceType.ORACLE)));
+            Assert.True(admin.Create(new Catalog(cat) { DataServiceName = ds }));
+            Assert.True(admin.Create(new Schema(sch) { CatalogName = cat }));
+            Assert.True(admin.Create(new DataSource(dsn) { DataServiceName = ds }));
+            Assert.True(admin.Delete(admin.FindSchema(cat, sch)));
+            Assert.True(admin.Delete(admin.FindDataSource(dsn)));
+            Assert.True(admin.Delete(admin.FindCatalog(cat)));
+            Assert.False(admin.Delete(new Catalog(cat)));
+            FedServerAdmin fresh = Reloaded(mServer);
+            Assert.NotNull(fresh.FindDataService(ds));
+            Assert.Null(fresh.FindCatalog(cat));
+            Assert.Null(fresh.FindDataSource(dsn));
+        }
     }
 }

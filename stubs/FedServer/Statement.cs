@@ -234,6 +234,10 @@ namespace FedServerStandIn
                 string key = Name().ToUpperInvariant();
                 if (drop)
                 {
+                    if (Peek == "(" || Peek.StartsWith("'"))
+                    {
+                        OptionValue();
+                    }
                     root.Remove(key);
                     continue;
                 }
