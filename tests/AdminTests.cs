@@ -183,5 +183,115 @@ namespace FendeVel.Tests
             Assert.Null(fresh.FindCatalog(cat));
             Assert.Null(fresh.FindDataSource(dsn));
         }
+
+        // A1
+        [Fact]
+        public void ServerListKeepsRegistersAndReloadsServers()
+        {
+            var list = new FedServerList();
+            int port = mServer.Instance.Port;
+            var connect = new FedServerConnect(Unique("srv")) { Server = "localhost", Port = port, Description = "stand-in" };
+            Assert.True(list.AddConnect(connect));
+            FedServerAdmin added = list.FindByName(connect.Name.ToUpper());
+            Assert.Same(added, list.FindByID(added.FedServerID));
+            Assert.Same(added, list.FindSameSource(new FedServerConnect { Server = "LOCALHOST", Port = port }));
+            Assert.Null(list.FindSameSource(new FedServerConnect { Server = "localhost", Port = port + 1 }));
+            Assert.False(list.IsUniqueName(connect.Name));
+
+            var copy = new FedServerConnect(added) { FedServerID = added.FedServerID, Name = Unique("renamed"), Description = "changed" };
+            Assert.True(list.Update(copy));
+            Assert.Equal("changed", added.Description);
+
+            var refreshed = new FedServerList();
+            refreshed.DacRefresh();
+            FedServerAdmin back = refreshed.FindByName(copy.Name);
+            Assert.Equal(("localhost", port, "changed"), (back.Server, back.Port, back.Description));
+            Assert.Null(refreshed.FindByName(connect.Name));
+
+            string file = TestHome.NewFile("servers.xml");
+            Assert.True(list.SaveAs(file));
+            var loaded = new FedServerList();
+            Assert.True(loaded.Load(file));
+            Assert.Equal(port, loaded.FindByName(copy.Name).Port);
+            Assert.True(loaded.Load(TestHome.NewFile("missing.xml")));
+            Assert.Empty(loaded);
+
+            Assert.True(list.Delete(added.FedServerID));
+            Assert.False(list.Delete(1000));
+            refreshed.DacRefresh();
+            Assert.Null(refreshed.FindByName(copy.Name));
+            Assert.True(list.AddConnect(new FedServerConnect(Unique("srv")) { Server = "localhost", Port = port }));
+            Assert.True(list.Delete(list[0].Name));
+            Assert.Empty(list);
+        }
+
+        // A12
+        [Fact]
+        public void ServerOptionsAreSetAndDropped()
+        {
+            var notices = new List<string>();
+            FedServerAdmin admin = mServer.Admin();
+            admin.NotifyChange += (sender, args) => notices.Add(args.Content);
+            Assert.True(admin.LoadDataService());
+            admin.AlterServer("mgr", "s3cret", "KEY1", "/tmp/trace.log");
+            Assert.DoesNotContain(notices, n => n != null && n.Contains("s3cret"));
+            FedServerAdmin fresh = mServer.Admin();
+            Assert.True(fresh.LoadDataService());
+            Assert.Equal(("KEY1", "mgr", "/tmp/trace.log"), (fresh.SharedLoginKey, fresh.SharedLoginManager.UserID, fresh.TraceFilePath));
+
+            fresh.AlterServer(null, null, null, " ");
+            Assert.True(fresh.SetSharedLoginCredentials("mgr2", "pw2"));
+            Assert.False(fresh.SetSharedLoginCredentials("mgr3", ""));
+            FedServerAdmin again = mServer.Admin();
+            Assert.True(again.LoadDataService());
+            Assert.Equal(("KEY1", "mgr2", string.Empty), (again.SharedLoginKey, again.SharedLoginManager.UserID, again.TraceFilePath));
+            Assert.DoesNotContain(again.DataServices, d => d.Name == "__SERVER__");
+        }
+
+        // A13
+        [Fact]
+        public void AdHocSqlFillsResultsAndReloadsAfterDdl()
+        {
+            var notices = new List<FSNotifyChangeArgs>();
+            FedServerAdmin admin = mServer.Admin("boss", "b0ss", notices);
+            string ds = Unique("ds");
+            admin.Execute("CREATE DATA SERVICE \"" + ds + "\" TYPE ORACLE");
+            Assert.True(notices.Last().Success);
+            Assert.NotNull(admin.FindDataService(ds));
+            admin.Execute("select DATA_SERVICE_NAME, TYPE from data_services where DATA_SERVICE_NAME = '" + ds + "'");
+            FSNotifyChangeArgs select = notices.Last();
+            Assert.Equal((true, 1, "ORACLE"), (select.Success, select.RowsReturned, (string)select.Results.Rows[0]["TYPE"]));
+            admin.Execute("DROP DATA SERVICE \"" + ds + "\"");
+            Assert.Null(admin.FindDataService(ds));
+            admin.Execute("DROP DATA SERVICE \"" + ds + "\"");
+            Assert.False(notices.Last().Success);
+            Assert.Contains("does not exist", notices.Last().Message);
+        }
+
+        // A14
+        [Fact]
+        public void IdentityAndRoles()
+        {
+            FedServerAdmin system = mServer.Admin("system", "sys");
+            Assert.False(system.IsAdministrator);
+            system.OpenEnterprise();
+            Assert.True(system.IsEnterprise);
+            Assert.True(system.IsAdministrator);
+            Assert.True(system.IsSystemUser);
+            Assert.True(system.IsAdministratorOrSystemUser);
+            Assert.Equal(" AS ADMINISTRATOR", system.RolePhrase);
+
+            FedServerAdmin boss = mServer.Admin();
+            boss.OpenEnterprise();
+            Assert.True(boss.IsAdministrator);
+            Assert.False(boss.IsSystemUser);
+
+            FedServerAdmin ann = mServer.Admin("ann", "ann1");
+            ann.OpenEnterprise();
+            Assert.False(ann.IsAdministrator);
+            Assert.False(ann.IsAdministratorOrSystemUser);
+            Assert.Equal(string.Empty, ann.RolePhrase);
+            Assert.Equal("ann", ann.Identity.Name);
+        }
     }
 }
