@@ -313,7 +313,7 @@ namespace FendeVel.Platform.FedServer
                 // again; one it does not find is appended to Content.
                 foreach (ConfigProperty cfg in newParms.Elements)
                 {
-                    existParm = Config.Get(cfg);
+                    existParm = Content.Get(cfg);
                     if (existParm != null)
                     {
                         existParm.State = ConfigState.Update;
