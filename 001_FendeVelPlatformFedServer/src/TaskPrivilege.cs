@@ -316,11 +316,12 @@ namespace FendeVel.Platform.FedServer
 
 		public static string PrepareSubmitAll(Privilege privilege, PrivilegeType typePrivilege)
 		{
-			// Deny is written as REVOKE ... FROM; every other type uses its own keyword with TO.
+			// None (the revoke pass) is written as REVOKE ... FROM; Grant and Deny use their own
+			// keyword with TO.
 			var grantType = PrivilegeItem.GetPrivilegeType(typePrivilege).ToUpper();
 			var from      = "TO";
 			
-			if (typePrivilege == PrivilegeType.Deny)
+			if (typePrivilege == PrivilegeType.None)
 			    {
 			        grantType = "REVOKE";
 			        from = "FROM";
@@ -353,7 +354,7 @@ namespace FendeVel.Platform.FedServer
 				var from      = "TO";
 				var grantType = PrivilegeItem.GetPrivilegeType(typePrivilege).ToUpper();
 				
-				if (typePrivilege == PrivilegeType.Deny)
+				if (typePrivilege == PrivilegeType.None)
 				    {
 				        grantType = "REVOKE";
 				        from = "FROM";

@@ -12,9 +12,11 @@ namespace FedServerStandIn
 {
     public class Statement
     {
-        private static readonly string[] ServerPrivileges = { "ADMINISTER", "TRACE", "CREATEDSN", "ACCOUNTREGISTRATION", "CONNECT" };
-        private static readonly string[] DataPrivileges = { "SELECT", "INSERT", "UPDATE", "DELETE", "EXECUTE", "ALTERTABLE", "DROPTABLE",
-            "CREATETABLE", "CREATEVIEW", "ALTERVIEW", "DROPVIEW", "REFERENCES" };
+        private static readonly string[] TablePrivileges = { "SELECT", "UPDATE", "INSERT", "DELETE", "CREATETABLE", "ALTERTABLE", "DROPTABLE" };
+        private static readonly string[] ServicePrivileges = TablePrivileges.Concat(new[] { "CREATEDSN", "REFERENCES", "CONNECT" }).ToArray();
+        private static readonly string[] ServerPrivileges = ServicePrivileges.Concat(new[] { "ADMINISTER", "TRACE" }).ToArray();
+        private static readonly string[] CatalogPrivileges = TablePrivileges.Concat(new[] { "REFERENCES" }).ToArray();
+        private static readonly string[] DsnPrivileges = { "CONNECT" };
 
         private readonly Catalog mCatalog;
         private readonly SqliteDriver mDb;
@@ -581,14 +583,15 @@ namespace FedServerStandIn
             }
 
             string service = null, catalog = null, schema = null, dsn = null;
-            string[] allowed = DataPrivileges;
+            string[] allowed = CatalogPrivileges;
             if (Accept("SERVER"))
             {
                 service = "__SERVER__";
-                allowed = ServerPrivileges.Concat(DataPrivileges).ToArray();
+                allowed = ServerPrivileges;
             }
             else if (Accept("DATA", "SERVICE"))
             {
+                allowed = ServicePrivileges;
                 service = Name();
                 Must(Exists("T_DATA_SERVICES", service), "Data service", service);
             }
@@ -608,6 +611,7 @@ namespace FedServerStandIn
             }
             else if (Accept("DSN"))
             {
+                allowed = DsnPrivileges;
                 dsn = Name();
                 service = (string)Scalar("SELECT DATA_SERVICE FROM T_DSNS WHERE NAME = ?", dsn);
                 Must(service != null, "DSN", dsn);
