@@ -1238,7 +1238,7 @@ namespace FendeVel.Platform.FedServer
 				// A system user setting None takes the single statement path below, even for
 				// groups or server-level entities.
 				bool systemRevoke = isSystemUser && privType == PrivilegeType.None;
-				User grantee = FindUser(privilege.Grantee);
+				User grantee = FindUser(privilege.Grantee) ?? FindGroup(privilege.Grantee);
 				if (grantee == null)
 				{
 					// A grantee unknown to the Authentication Service ends the call with false and

@@ -108,6 +108,10 @@ namespace DacEngine
             {
                 return null;
             }
+            if (answer["names"] == null)
+            {
+                return new EngineCursor(new string[0], new int[0], new object[0][]);
+            }
             string[] names = answer["names"].AsArray().Select(n => (string)n).ToArray();
             int[] types = answer["types"].AsArray().Select(n => (int)n).ToArray();
             List<object[]> rows = answer["rows"].AsArray().Select(r => r.AsArray().Select((v, i) => Value(v, types[i])).ToArray()).ToList();
