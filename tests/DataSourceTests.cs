@@ -150,7 +150,7 @@ namespace FendeVel.Tests
             bool haveCreds;
             Assert.False(ds.ResolveConnection("UID=u", out resolved, out haveCreds, ResolveFlags.NoSaved));
             Assert.False(haveCreds);
-            Assert.Throws<IxroRelException>(() => IxroRel.GetDataSource((DataSourceTypes)9));
+            Assert.Equal("The data source could not be created.", Assert.Throws<IxroRelException>(() => IxroRel.GetDataSource((DataSourceTypes)9)).Message);
         }
 
         // D10

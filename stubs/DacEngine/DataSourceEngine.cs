@@ -361,15 +361,6 @@ namespace DacEngine
             }
         }
 
-        public static string Cached(string dsnName, int type)
-        {
-            lock (s_cache)
-            {
-                string cached;
-                return s_cache.TryGetValue(Store.SavedKey(type, dsnName), out cached) ? cached : null;
-            }
-        }
-
         /// <summary>
         /// Drops user and password from every cached connection.
         /// </summary>

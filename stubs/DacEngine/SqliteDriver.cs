@@ -115,7 +115,7 @@ namespace DacEngine
                     reader.GetValues(row);
                     for (int i = 0; i < row.Length; i++)
                     {
-                        if (types[i] == 0 || (types[i] == 4 && reader.GetDataTypeName(i).Length == 0))
+                        if (types[i] == 0)
                         {
                             types[i] = EngineCursor.TypeOfValue(row[i]);
                         }
