@@ -134,6 +134,7 @@ namespace FendeVel.Tests
             FedServerAdmin catalogAdmin = fresh;
             Catalog loadedCatalog = catalogAdmin.FindCatalog(cat);
             loadedCatalog.ExternalName = "native_db";
+            loadedCatalog.Config.Add("PATH", "/db");
             Assert.True(fresh.Update(loadedCatalog));
             loadedSource.Description = "new text";
             Assert.True(fresh.Update(loadedSource));
@@ -141,6 +142,7 @@ namespace FendeVel.Tests
             Assert.Equal("ODBC", again.FindDataService(ds).Config.ValueOf("DRIVER"));
             Assert.Null(again.FindDataService(ds).Config.Get("CONOPTS"));
             Assert.Equal("native_db", again.FindCatalog(cat).ExternalName);
+            Assert.Equal("/db", again.FindCatalog(cat).Config.ValueOf("PATH"));
             Assert.Equal("new text", again.FindDataSource(dsn).Description);
 
             string ds2 = Unique("ds"), cat2 = Unique("cat"), sch2 = Unique("sch"), dsn2 = Unique("dsn");
