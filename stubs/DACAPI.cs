@@ -236,21 +236,6 @@ public unsafe struct DacFieldDef
         }
     }
 
-    public void copyFrom(DacFieldDef* source)
-    {
-        name.set(source->name.ToString());
-        override_def.set(source->override_def.ToString());
-        ODBCDef.set(source->ODBCDef.ToString());
-        state = source->state;
-        type = source->type;
-        length = source->length;
-        decimals = source->decimals;
-        ODBCTypeId = source->ODBCTypeId;
-        sourceDBType = source->sourceDBType;
-        indexed = source->indexed;
-        useODBCDef = source->useODBCDef;
-    }
-
     /// <summary>
     /// The column's SQL definition, as "name" VARCHAR(20).
     /// </summary>
@@ -660,8 +645,6 @@ public unsafe struct DacTableDef
     public IntPtr handle;
 
     private EngineTableDef def { get { return (EngineTableDef)DACAPI.target(handle); } }
-
-    public static DacTableDef* create() { return DACAPI.wrap<DacTableDef>(new EngineTableDef()); }
 
     public string getErrorMessage() { return def.Error; }
     public void setTableName(string name) { def.Table = name ?? string.Empty; }

@@ -19,14 +19,6 @@ namespace FendeVel.Unity.DataAccess
             return retVal;
         }
 
-        /// <summary>
-        /// A new, empty table definition, for a table the caller describes.
-        /// </summary>
-        public static IDFTableDef Create()
-        {
-            unsafe { return Wrap(DacTableDef.create()); }
-        }
-
         unsafe DacTableDef* Native
         {
             get
