@@ -59,10 +59,11 @@ namespace FendeVel.Tests
             Assert.Equal(DataHubAction.Close, notices.Last().Action);
             Assert.False(admin.CanReconnect);
 
-            FedServerAdmin wrong = mServer.Admin("boss", "nope", notices);
+            FedServerAdmin wrong = mServer.Admin("boss", "no}pe", notices);
             Assert.False(wrong.Connected);
             Assert.Contains("invalid password", wrong.LastError);
             Assert.False(notices.Last().Success);
+            Assert.DoesNotContain("pe}", notices.Last().Content);
 
             var sso = new FedServerAdmin { Server = "localhost", Port = mServer.Instance.Port };
             sso.Open();
@@ -77,13 +78,13 @@ namespace FendeVel.Tests
             with.Reopen();
             Assert.True(with.Connected);
 
-            var actions = new List<DataHubAction>();
-            admin.NotifyChange += (sender, args) => actions.Add(args.Action);
+            var actions = new List<(DataHubAction, bool)>();
+            admin.NotifyChange += (sender, args) => actions.Add((args.Action, args.Success));
             var other = FendeVel.Unity.DataAccess.IxroRel.GetDataSource(FendeVel.Unity.DataAccess.DataSourceTypes.DFTK)
                 .Connect(mServer.Instance.ConnectString("ann", "ann1"));
             admin.SwapConnection(other);
             Assert.True(admin.Connected);
-            Assert.Equal(new[] { DataHubAction.Swapped, DataHubAction.Open }, actions);
+            Assert.Equal(new[] { (DataHubAction.Swapped, true), (DataHubAction.Open, true) }, actions);
         }
 
         private static FedServerAdmin Reloaded(AdminServer server)
@@ -100,7 +101,7 @@ namespace FendeVel.Tests
             FedServerAdmin admin = mServer.Admin();
             string ds = Unique("ds"), cat = Unique("cat"), sch = Unique("sch"), dsn = Unique("dsn");
 
-            var service = new DataService(ds, ServiceType.MYSQL) { Catalog = cat };
+            var service = new DataService(ds, ServiceType.MYSQL) { Catalog = cat, Version = "8.0" };
             service.Config.Add("DRIVER", "MYSQL");
             service.Config.Add("CONOPTS", "(HOST=db; PORT=3306)");
             Assert.True(admin.Create(service));
@@ -116,7 +117,7 @@ namespace FendeVel.Tests
 
             FedServerAdmin fresh = Reloaded(mServer);
             DataService loaded = fresh.FindDataService(ds);
-            Assert.Equal(ServiceType.MYSQL, loaded.ServiceType);
+            Assert.Equal((ServiceType.MYSQL, "8.0"), (loaded.ServiceType, loaded.Version));
             Assert.Equal(cat, loaded.Catalog);
             Assert.Equal("MYSQL", loaded.Config.ValueOf("DRIVER"));
             Assert.Equal("3306", loaded.Config.Get("CONOPTS").ValueOf("PORT"));
@@ -148,6 +149,7 @@ namespace FendeVel.Tests
             string ds2 = Unique("ds"), cat2 = Unique("cat"), sch2 = Unique("sch"), dsn2 = Unique("dsn");
             Assert.True(again.Rename(again.FindDataService(ds), ds2));
             Assert.Equal(ds2, again.FindCatalog(cat).DataServiceName);
+            Assert.False(again.Rename(again.FindCatalog(cat), ""));
             Assert.True(again.Rename(again.FindCatalog(cat), cat2));
             Assert.True(again.Rename(again.FindSchema(cat2, sch), sch2));
             Assert.True(again.Rename(again.FindDataSource(dsn), dsn2));
@@ -268,6 +270,8 @@ namespace FendeVel.Tests
             admin.Execute("DROP DATA SERVICE \"" + ds + "\"");
             Assert.False(notices.Last().Success);
             Assert.Contains("does not exist", notices.Last().Message);
+            admin.Execute("CREATE DATA SERVICE \"\" TYPE ORACLE");
+            Assert.Contains("Syntax error", notices.Last().Message);
         }
 
         // A14
@@ -294,6 +298,15 @@ namespace FendeVel.Tests
             Assert.False(ann.IsAdministratorOrSystemUser);
             Assert.Equal(string.Empty, ann.RolePhrase);
             Assert.Equal("ann", ann.Identity.Name);
+
+            foreach (string[] login in new[] { new[] { "ann", "ann1" }, new[] { "system", "sys" }, new[] { "boss", "b0ss" }, new[] { "ann", "ann1" } })
+            {
+                FedServerAdmin next = mServer.Admin(login[0], login[1]);
+                next.OpenEnterprise();
+                Assert.Equal(login[0], next.Identity.Name.ToLower());
+                Assert.Equal(login[0] == "system", next.IsSystemUser);
+                next.Close();
+            }
         }
     }
 }

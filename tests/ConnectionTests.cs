@@ -55,6 +55,7 @@ namespace FendeVel.Tests
             Assert.Equal(12.5, c.GetDoubleValue(2));
             Assert.True(c.GetBooleanValue(3));
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), c.GetDateTimeValue(4));
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), c.GetValue(4));
             DFRealNum price = c.GetRealNumValue(2);
             Assert.Equal("12.5", price.StringValue);
             Assert.Equal(12L, price.Int64Value);
@@ -291,6 +292,11 @@ namespace FendeVel.Tests
             int rows;
             Assert.True(insert.Execute(out rows));
             Assert.Equal(2, rows);
+            IDFDacStmtGen missing = conn.GetStmtGen(StatementTypes.Insert, "nothere", null);
+            missing.AddFieldParameter("id");
+            Assert.True(missing.Prepare(false));
+            Assert.False(missing.Execute(out rows));
+            Assert.Contains("nothere", missing.GetErrorMessage());
 
             IDFDacStmtGen update = conn.GetStmtGen(StatementTypes.Update, "t", "main");
             update.AddFieldParameter("name", DFDataTypes.String, 10);

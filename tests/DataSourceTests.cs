@@ -46,6 +46,8 @@ namespace FendeVel.Tests
             Assert.DoesNotContain("secret", encrypted);
             Assert.Equal("SERVER=host;DSN=fed;UID=u;PWD=secret;", ds.DecryptConnectString(encrypted));
             Assert.Equal("secret", ds.GetConnectStringElement(encrypted, "PWD"));
+            Assert.Null(ds.DecryptConnectString("PWD=@ENC@broken;"));
+            Assert.Contains("PWD", ds.GetErrorMessage());
         }
 
         // D2

@@ -106,7 +106,8 @@ namespace FendeVel.Tests
                 admin.OpenEnterprise();
                 Assert.Equal(new[] { "S-8", "S-9" }, admin.GetOrphanedIdentifiers(out args).OrderBy(i => i));
                 Assert.Equal(new[] { "gone" + id, "temp" + id }, admin.GetOrphanedDsns(out args).Select(d => d.Name).OrderBy(n => n));
-                Assert.Equal(3, admin.GetOrphanedPrivileges(out args).Count);
+                Assert.Equal(new[] { (ItemType.DataSource, "gone" + id), (ItemType.DataService, "os" + id), (ItemType.DataSource, "temp" + id) },
+                    admin.GetOrphanedPrivileges(out args).Select(p => (p.EntityType, p.EntityName)).OrderBy(p => p.EntityName));
 
                 Assert.True(admin.DropAuthorizationID("S-8", out args));
                 Assert.True(admin.TransferAuthorizationID("S-9", " boss ", out args));

@@ -152,6 +152,8 @@ namespace FendeVel.Tests
             Assert.Equal(TextFormat.UpperCase, format);
             Assert.Equal("a,b", StringUtil.ListToDelimited(new List<string> { "a", "b" }, ','));
             Assert.Equal("UID=me;pwd=********;X=1", StringUtil.ObscureValue("UID=me;pwd=secret;X=1", "PWD"));
+            Assert.Equal("PWD=********;X=1", StringUtil.ObscureValue("PWD={pa}}ss};X=1", "PWD"));
+            Assert.Equal("PWD=********;", StringUtil.ObscureValue("PWD=\"se cr;et\";", "PWD"));
             Assert.Equal("xset sharedloginpassword 'secret'", StringUtil.ObscureValue("xset sharedloginpassword 'secret'", "SHAREDLOGINPASSWORD"));
             Assert.Equal("XSET SHAREDLOGINPASSWORD '********', X", StringUtil.ObscureValue("XSET SHAREDLOGINPASSWORD 'A''B', X", "SHAREDLOGINPASSWORD", true));
         }

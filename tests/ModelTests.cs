@@ -112,6 +112,8 @@ namespace FendeVel.Tests
         public void UserTypesAndExpiry()
         {
             Assert.True(new User("SYSTEM").IsSystem);
+            Assert.Equal((UserType.RSystem, UserType.Group), (new User("SYSTEM").UserType, new User("PUBLIC").UserType));
+            Assert.False(new User("PUBLIC").Can(CanDo.Edit));
             var everyone = new User("PUBLIC");
             everyone.IsGroup = false;
             Assert.True(everyone.IsPublicGroup && everyone.IsGroup);

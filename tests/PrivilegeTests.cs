@@ -78,6 +78,26 @@ namespace FendeVel.Tests
         }
 
         [Fact]
+        public void EffectiveDenyWinsThenNearestSource()
+        {
+            Sql($"DENY UPDATE ON DATA SERVICE \"{mService}\" TO \"ann\"");
+            Sql($"GRANT UPDATE ON DATA SERVICE \"{mService}\" TO \"ANALYSTS\"");
+            Sql($"GRANT DELETE ON DATA SERVICE \"{mService}\" TO \"ann\"");
+            Sql($"DENY DELETE ON DATA SERVICE \"{mService}\" TO \"ANALYSTS\"");
+            Sql($"GRANT SELECT ON DATA SERVICE \"{mService}\" TO \"ann\"");
+            Sql($"GRANT SELECT ON CATALOG \"{mCatalog}\" TO \"ANALYSTS\"");
+            Sql($"GRANT INSERT ON CATALOG \"{mCatalog}\" TO \"ANALYSTS\"");
+            Sql($"GRANT INSERT ON CATALOG \"{mCatalog}\" TO \"ann\"");
+
+            Privilege effective = For(mAdmin.FindCatalog(mCatalog), "ann", true);
+            Assert.Equal((PrivilegeType.Deny, PrivilegeType.Deny), (effective.Get(PrivilegeName.Update), effective.Get(PrivilegeName.Delete)));
+            PrivilegeItem select = effective.PrivilegeItems[PrivilegeName.Select];
+            Assert.Equal(("ANALYSTS", 2), (select.SourceGrantee, select.SourceObjectLevel));
+            PrivilegeItem insert = effective.PrivilegeItems[PrivilegeName.Insert];
+            Assert.Equal(("ann", 2), (insert.SourceGrantee, insert.SourceObjectLevel));
+        }
+
+        [Fact]
         public void SubmitSendsRevokeGrantAndDenyPasses()
         {
             Sql($"GRANT SELECT,INSERT ON DATA SERVICE \"{mService}\" TO \"ann\"");
@@ -90,8 +110,8 @@ namespace FendeVel.Tests
             Assert.True(mAdmin.SubmitPrivilege(privilege));
             Assert.Equal(new[] { "REVOKE SELECT ON DATA SERVICE", "GRANT DELETE ON DATA SERVICE", "DENY UPDATE ON DATA SERVICE" }, sent);
             Assert.Equal(0, privilege.CountChanged);
-            Assert.Equal(PrivilegeStatus.Direct, privilege.PrivilegeItems[PrivilegeName.Delete].Status);
-            Assert.Equal(PrivilegeStatus.Default, privilege.PrivilegeItems[PrivilegeName.Update].Status);
+            Assert.Equal((PrivilegeStatus.Default, PrivilegeStatus.Direct, PrivilegeStatus.Direct), (privilege.PrivilegeItems[PrivilegeName.Select].Status,
+                privilege.PrivilegeItems[PrivilegeName.Delete].Status, privilege.PrivilegeItems[PrivilegeName.Update].Status));
             Assert.False(mAdmin.SubmitPrivilege(privilege));
 
             Privilege reloaded = For(mAdmin.FindDataService(mService), "ann");
@@ -111,7 +131,7 @@ namespace FendeVel.Tests
             insert.PrivilegeType = PrivilegeType.Deny;
             insert.Status = PrivilegeStatus.AboutToOverride;
             Assert.True(mAdmin.SubmitPrivilege(catalog));
-            Assert.Equal((PrivilegeStatus.Overridden, PrivilegeStatus.Default), (select.Status, insert.Status));
+            Assert.Equal((PrivilegeStatus.Overridden, PrivilegeStatus.Overridden), (select.Status, insert.Status));
 
             Privilege dsn = For(mAdmin.FindDataSource(mDsn), "ann");
             mAdmin.Execute($"DROP DSN \"{mDsn}\"");

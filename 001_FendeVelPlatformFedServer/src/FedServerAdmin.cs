@@ -267,6 +267,7 @@ namespace FendeVel.Platform.FedServer
 				FSNotifyChangeArgs args = new FSNotifyChangeArgs(Enum.GetName(typeof(ItemType), ItemType.FedServerConnect));
 				args.Item = this;
 				args.Action = DataHubAction.Swapped;
+				args.Success = true;
 				// Swapped is always announced on success, and Open follows only when the new
 				// connection is open.
 				Notification(args);
@@ -1521,7 +1522,7 @@ namespace FendeVel.Platform.FedServer
 				{
 					foreach (DataRow row in args.Results.Rows)
 					{
-						privileges.Add(Mapping.CreatePrivilegeItem(row, InfoView.DSN_Privileges));
+						privileges.Add(Mapping.CreatePrivilegeItem(row, InfoView.Privileges));
 					}
 				}
 			}

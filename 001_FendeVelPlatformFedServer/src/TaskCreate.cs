@@ -82,11 +82,10 @@ namespace FendeVel.Platform.FedServer
             {
                 var catalogClause = string.Empty;
                 var domainClause = string.Empty;
+                var versionClause = string.Empty;
 
-                // The formatted VERSION clause is not assigned to anything, so the version never
-                // reaches the statement.
                 if (!string.IsNullOrEmpty(ds.Version))
-                    string.Format("{0} '{1}'", "VERSION", Attr.DoubleUpSingle(ds.Version));
+                    versionClause = string.Format("{0} '{1}'", "VERSION", Attr.DoubleUpSingle(ds.Version));
 
                 // The DOMAIN clause is added only on an enterprise hub and only when the service
                 // has a domain.
@@ -101,12 +100,12 @@ namespace FendeVel.Platform.FedServer
                 // The configuration block in braces is appended only when the config holds
                 // entries; otherwise no empty braces are emitted.
                 if (!this.Item.Config.IsEmpty)
-                    this.Sql = string.Format("CREATE DATA SERVICE \"{0}\" TYPE {1} {2} {3} {{{4}}}",
+                    this.Sql = string.Format("CREATE DATA SERVICE \"{0}\" TYPE {1} {2} {3} {5} {{{4}}}",
                                              Attr.DoubleUpDouble(ds.Name), serverType, catalogClause,
-                                             domainClause, config);
+                                             domainClause, config, versionClause);
                 else
-                    this.Sql = string.Format("CREATE DATA SERVICE \"{0}\" TYPE {1} {2} {3}",
-                                              Attr.DoubleUpDouble(ds.Name), serverType, catalogClause, domainClause);
+                    this.Sql = string.Format("CREATE DATA SERVICE \"{0}\" TYPE {1} {2} {3} {4}",
+                                              Attr.DoubleUpDouble(ds.Name), serverType, catalogClause, domainClause, versionClause);
             }
         }
 

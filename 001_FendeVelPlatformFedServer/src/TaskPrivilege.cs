@@ -407,7 +407,7 @@ namespace FendeVel.Platform.FedServer
 			// A grant makes Default become Direct, and makes Inherited or AboutToOverride become
 			// Overridden. A revoke reverses these: Overridden goes back to Inherited, and Direct
 			// or AboutToOverride go back to Default.
-			if (item.PrivilegeType != PrivilegeType.Deny)
+			if (item.PrivilegeType != PrivilegeType.None)
 			{
 				switch (item.Status)
 				{

@@ -418,9 +418,9 @@ namespace FendeVel.Platform.FedServer
 		/// <summary>
 		/// Initialization constructor.
 		/// </summary>
-		public User(string name) : base(name)
+		public User(string name) : this()
 		{
-			_init();
+			Name = name;
 		}
 
 		public override void Assign(DataHubItem item)

@@ -125,6 +125,7 @@ namespace FendeVel.Platform.General
 
         /// <summary>
         /// Hides the value of key in property text: "UID=a;PWD=secret;" gives "UID=a;PWD=********;".
+        /// A braced value (with "}}" for '}') or a quoted one is hidden whole.
         /// </summary>
         public static string ObscureValue(string text, string key)
         {
@@ -143,7 +144,7 @@ namespace FendeVel.Platform.General
             }
 
             string name = @"(\b" + Regex.Escape(key) + @"\b";
-            text = Regex.Replace(text, name + @"\s*=\s*)(\{[^}]*\}|'(?:[^']|'')*'|[^;'\s)}]*)",
+            text = Regex.Replace(text, name + @"\s*=\s*)(\{(?:[^}]|\}\})*\}|'(?:[^']|'')*'|""(?:[^""]|"""")*""|[^;'""\s)}]*)",
                 "${1}" + ObscuredText, RegexOptions.IgnoreCase);
             if (sql)
             {

@@ -106,7 +106,15 @@ namespace DacEngine
             {
                 if (cs.Has(key))
                 {
-                    cs.Set(key, encrypt ? ConnectString.Encrypt(cs.Get(key)) : ConnectString.Decrypt(cs.Get(key)));
+                    try
+                    {
+                        cs.Set(key, encrypt ? ConnectString.Encrypt(cs.Get(key)) : ConnectString.Decrypt(cs.Get(key)));
+                    }
+                    catch (Exception e)
+                    {
+                        Fail("The " + key + " value cannot be decrypted: " + e.Message);
+                        return null;
+                    }
                 }
             }
             return cs.ToString();

@@ -2,6 +2,7 @@
 // handed on to Microsoft.Data.Sqlite.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -122,6 +123,10 @@ namespace DacEngine
                         if (types[i] == 1 && row[i] is long l)
                         {
                             row[i] = l != 0;
+                        }
+                        if (types[i] == 5 && row[i] is string s && DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
+                        {
+                            row[i] = dt;
                         }
                     }
                     yield return row;

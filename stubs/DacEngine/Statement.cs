@@ -36,7 +36,18 @@ namespace DacEngine
 
         public int[] ParamLengths { get; private set; }
 
-        public string Error { get; set; }
+        private string mError;
+
+        /// <summary>
+        /// The last failure; a statement made by a generator hands each failure on to it.
+        /// </summary>
+        public string Error
+        {
+            get { return mError; }
+            set { mError = value; if (Owner != null && value.Length > 0) Owner.Error = value; }
+        }
+
+        public EngineStmtGen Owner { get; set; }
 
         private bool InRange(int row, int param)
         {
@@ -194,7 +205,7 @@ namespace DacEngine
                 Error = "The statement needs at least one field.";
                 return false;
             }
-            Statement = new EngineStatement(mConnection, Sql, bulkRows);
+            Statement = new EngineStatement(mConnection, Sql, bulkRows) { Owner = this };
             mBulkRow = 0;
             return true;
         }

@@ -191,7 +191,7 @@ namespace FedServerStandIn
             mDb?.Dispose();
             mDb = mCatalog.Open();
             mCatalog.Remember(mDb, user.Id, "USER");
-            mDb.Execute("CREATE TEMP TABLE IDENTITY (USER_NAME TEXT, AUTH_DOMAIN TEXT, AUTH_ID TEXT)", null);
+            mDb.Execute("DROP TABLE IF EXISTS temp.IDENTITY; CREATE TEMP TABLE IDENTITY (USER_NAME TEXT, AUTH_DOMAIN TEXT, AUTH_ID TEXT)", null);
             mDb.Execute("INSERT INTO IDENTITY VALUES (?, ?, ?)", new object[] { user.Name, user.Domain, user.AccountId });
             return new JsonObject { ["ok"] = true, ["user"] = user.Name };
         }

@@ -123,7 +123,7 @@ namespace FedServerStandIn
         private string Name()
         {
             string token = Peek;
-            if (token.Length == 0 || token == "{" || token == "'" || (!token.StartsWith("\"") && !char.IsLetterOrDigit(token[0]) && token[0] != '_'))
+            if (token.Length == 0 || token == "{" || token == "'" || token == "\"" || (!token.StartsWith("\"") && !char.IsLetterOrDigit(token[0]) && token[0] != '_'))
             {
                 throw Error("Syntax error: a name is expected near '" + token + "'.");
             }
