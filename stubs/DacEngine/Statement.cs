@@ -236,7 +236,7 @@ namespace DacEngine
                 Error = "No field parameter " + param + ".";
                 return false;
             }
-            return Statement.SetParameter(mBulkRow, param, value) || Fail();
+            return Statement.SetParameter(mBulkRow, param, value);
         }
 
         public bool SetFilter(int param, object value)
@@ -250,13 +250,7 @@ namespace DacEngine
                 Error = "No filter parameter " + param + ".";
                 return false;
             }
-            return Statement.SetParameter(mBulkRow, FieldMarkers + param, value) || Fail();
-        }
-
-        private bool Fail()
-        {
-            Error = Statement.Error;
-            return false;
+            return Statement.SetParameter(mBulkRow, FieldMarkers + param, value);
         }
     }
 
