@@ -64,6 +64,8 @@ namespace FendeVel.Tests
             Assert.True(other.CompareTo(price) < 0);
             other.DoubleValue = 12.5;
             Assert.True(other.Equals(price));
+            Assert.False(price.Equals(null));
+            Assert.False(price.Equals("12.5"));
             Assert.Throws<ArgumentException>(() => price.CompareTo("12.5"));
 
             Assert.Equal(CursorNextTypes.Success, c.Next());

@@ -23,6 +23,11 @@ namespace FendeVel.Tests
             config.Set("DRIVER", "MYSQL");
             config.Add("TRACE", "ALL");
             config.Remove("PWD");
+            var kept = new ConfigProperty { Value = "A=1; B=2; C=3" };
+            kept.RemoveNot("B");
+            Assert.Equal("B=2; ", kept.ToPropertyString());
+            kept.AddFrom(config.GetAll("TRACE"));
+            Assert.Equal("B=2; TRACE=ALL; ", kept.ToPropertyString());
             Assert.Equal("DRIVER=MYSQL; CONOPTS=(PORT=1521; HOST=db; ); TRACE=ALL; ", config.ToPropertyString());
             Assert.Equal("<><DRIVER>MYSQL</DRIVER><CONOPTS><PORT>1521</PORT><HOST>db</HOST></CONOPTS><TRACE>ALL</TRACE></>", config.ToXMLString());
 
@@ -41,6 +46,8 @@ namespace FendeVel.Tests
             config.Add("ADDRESS", "host:1");
             config.Get("ADDRESS").UseBraces = true;
             Assert.Equal("UID= me ; PWD=***; ADDRESS={host:1}; ", config.ToPropertyString(false, true));
+            Assert.Equal("pwd=***; ", new ConfigProperty { Value = "pwd=abc" }.ToPropertyString(false, true));
+            Assert.Equal("Pwd=***; ", new ConfigProperty("Pwd", "abc").ToPropertyString(false, true));
             ConfigHelper.SetAll(config, new ConfigPropertyProcesser());
             Assert.Equal("UID=\" me \"; PWD=\"abc\"; ADDRESS=\"host:1\"; ", config.ToPropertyString());
         }
@@ -125,6 +132,11 @@ namespace FendeVel.Tests
             Assert.True(flags.AreAnySet(TextFormat.UpperCase | TextFormat.AddWhiteSpace));
             var plain = new FlagState(5);
             Assert.Equal(2, plain.Count);
+            var all = new FlagState();
+            all.SetAll();
+            var read = new FlagState { State = all.State };
+            Assert.Equal(uint.MaxValue, read.Value);
+            Assert.True(read.Equals((object)all));
 
             var dict = new ValueSortedDictionary<int, string> { { 1, "b" }, { 2, "a" }, { 3, "c" } };
             Assert.Equal(new[] { "a", "b", "c" }, dict.SortedValues);

@@ -104,11 +104,11 @@ namespace FendeVel.Platform.General
             {
                 if (config.TryGetProperty(chamProp.Name, out cp))
                 {
-                    cp.SetValue(chamProp.Value.ToString());
+                    cp.SetValue(Convert.ToString(chamProp.Value));
                 }
                 else
                 {
-                    config.Add(chamProp.Name, chamProp.Value.ToString());
+                    config.Add(chamProp.Name, Convert.ToString(chamProp.Value));
                 }
             }
 

@@ -58,7 +58,7 @@ namespace FendeVel.Platform.General
             mReadOnly = specProperty.ReadOnly;
             mPropertyType = specProperty.DataType;
 
-            mValue = specProperty.DefaultValue;
+            mValue = DataHelper.VerifyValue(PropertyType, specProperty.DefaultValue);
             mInitialValue = DataHelper.VerifyValue(PropertyType, specProperty.DefaultValue);
             mDefaultValue = DataHelper.VerifyValue(PropertyType, specProperty.DefaultValue);
 

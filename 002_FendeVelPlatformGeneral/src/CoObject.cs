@@ -41,12 +41,13 @@ namespace FendeVel.Platform.General
         }
 
         /// <summary>
-        /// obj must not be null; DataType is read from it before Value's setter verifies the value.
+        /// DataType is the given type, so Value's setter verifies obj into it.
         /// </summary>
         public CoObject(Type t, object obj)
         {
-            DataType = obj.GetType();
+            DataType = t;
             Value = obj;
+            InitialValue = obj;
         }
 
         [XmlIgnore]
@@ -127,11 +128,13 @@ namespace FendeVel.Platform.General
 
         #region Instance compare support
         /// <summary>
-        /// Both arguments are dereferenced, so comparing with null, including through the
-        /// operators, throws.
+        /// A null argument sorts first, as in DataHelper.Compare, so comparing with null, including
+        /// through the operators, gives not equal.
         /// </summary>
         public static int Compare(CoObject i1, CoObject i2)
         {
+            if (i1 is null || i2 is null)
+                return DataHelper.Compare(i1, i2);
             return DataHelper.Compare(i1.Value, i2.Value);
         }
         #endregion Instance compare support

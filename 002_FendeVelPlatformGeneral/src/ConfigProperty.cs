@@ -735,7 +735,7 @@ namespace FendeVel.Platform.General
         {
             if (HasElements)
             {
-                if (ConfigHelper.IsMultiChoiceKey(key))
+                if (ConfigHelper.IsMultiChoiceKey(key) || !matching)
                 {
                     RemoveMultiple(key, startIndex, matching);
                 }
@@ -1028,9 +1028,10 @@ namespace FendeVel.Platform.General
         /// </summary>
         public void AddFrom(ConfigProperty property)
         {
-            if (property != null && !String.IsNullOrEmpty(property.Key))
+            if (property != null && property.HasElements)
             {
-                // Only runs when the source has a key; a keyless source adds nothing.
+                // The source's own key doesn't matter: a keyless container such as GetAll's result
+                // hands on its keyed children too.
                 foreach (ConfigProperty p in property.Elements)
                 {
                     if (!String.IsNullOrEmpty(p.Key))
@@ -1107,10 +1108,9 @@ namespace FendeVel.Platform.General
                         if (!p.IsDrop || punct)
                         {
                             string childValue = expandValue(p.m_key, p.m_value);
-                            // Masking only matches the exact upper-case key "PWD" here, while
-                            // SetValue matches it case-insensitively; the mask length equals the
-                            // value length, e.g. "abc" becomes "***".
-                            if (clearPassword && childValue != null && String.Compare("PWD", p.m_key) == 0)
+                            // Masking matches the key "PWD" case-insensitively, as SetValue does;
+                            // the mask length equals the value length, e.g. "abc" becomes "***".
+                            if (clearPassword && childValue != null && String.Compare("PWD", p.m_key, true) == 0)
                             {
                                 childValue = new string('*', childValue.Length);
                             }
@@ -1158,7 +1158,7 @@ namespace FendeVel.Platform.General
 
                 // The mask is applied after braces or quotes are added, so the wrapping characters
                 // are starred too, e.g. "\"ab\"" becomes "****".
-                if (clearPassword && String.Compare("PWD", m_key) == 0)
+                if (clearPassword && String.Compare("PWD", m_key, true) == 0)
                 {
                     val = new string('*', val.Length);
                 }

@@ -30,10 +30,10 @@ namespace FendeVel.Platform.General
             get { return Value.ToString(); }
             set
             {
-                int val;
-                // Values above Int32.MaxValue fail to parse and are ignored, so high-bit states do
-                // not read back from XML; negative numbers wrap, e.g. "-1" gives all 32 bits.
-                if (Int32.TryParse(value, out val))
+                long val;
+                // Read wide, so the high-bit states the getter writes read back from XML; negative
+                // numbers wrap, e.g. "-1" gives all 32 bits.
+                if (Int64.TryParse(value, out val))
                 {
                     Value = (uint)val;
                 }
@@ -138,9 +138,9 @@ namespace FendeVel.Platform.General
             {
                 try
                 {
-                    // Compares against anything Convert.ToUInt32 accepts, so FlagState equals the
-                    // uint 5; a FlagState argument throws, is caught and compares false.
-                    res = (Value == Convert.ToUInt32(obj));
+                    // Compares a FlagState by its Value, and anything else Convert.ToUInt32
+                    // accepts, so FlagState equals the uint 5.
+                    res = (obj is FlagState) ? Equals((FlagState)obj) : (Value == Convert.ToUInt32(obj));
                 }
                 catch (Exception) { }
             }

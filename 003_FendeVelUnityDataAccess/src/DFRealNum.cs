@@ -123,11 +123,13 @@ namespace FendeVel.Unity.DataAccess
         }
 
         /// <summary>
-        /// Equality goes through CompareTo, so comparing with another type or a null wrapper throws
-        /// instead of returning false.
+        /// Equality goes through CompareTo; a null or an object of another type is not equal.
         /// </summary>
         public override bool Equals(Object obj)
         {
+            if( obj == null || obj.GetType() != this.GetType() )
+                return false;
+
             return( CompareTo( obj ) == 0 );
         }
 
