@@ -211,6 +211,9 @@ namespace FendeVel.Tests
             FedServerAdmin back = refreshed.FindByName(copy.Name);
             Assert.Equal(("localhost", port, "changed"), (back.Server, back.Port, back.Description));
             Assert.Null(refreshed.FindByName(connect.Name));
+            back.Open(new Credentials("boss", "b0ss"));
+            refreshed.DacRefresh();
+            Assert.True(back.Connected, back.LastError);
 
             string file = TestHome.NewFile("servers.xml");
             Assert.True(list.SaveAs(file));

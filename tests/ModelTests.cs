@@ -21,6 +21,12 @@ namespace FendeVel.Tests
             var a = new Catalog("a") { DataServiceName = "x" };
             var b = new Catalog("b") { DataServiceName = "x" };
             Assert.True(a < b);
+            var dbo = new Schema("dbo") { CatalogName = "a" };
+            Assert.NotEqual(dbo, new Schema("dbo") { CatalogName = "b" });
+            Assert.Contains(new Schema("dbo") { CatalogName = "a" }, new System.Collections.Generic.HashSet<DataHubItem> { dbo });
+            var loaded = new Loaded(LoadedItem.CompleteCatalog);
+            loaded.CompleteCatalog = false;
+            Assert.False(loaded.CompleteCatalog);
             Assert.Equal("x.a", a.FullName);
             Assert.Equal("\"x\".\"a\"", a.QuotedFullName);
             Assert.True(a.Can(CanDo.Delete) && a.Can(CanDo.Rename) && !a.Can(CanDo.Edit));
@@ -58,6 +64,7 @@ namespace FendeVel.Tests
             Assert.Equal(2, baseSource.Content.CountOf("SCHEMA"));
             baseSource.Schemas = null;
             Assert.Equal(new[] { "s1", "s2" }, baseSource.Schemas);
+            Assert.Equal(new[] { "s1", "s2" }, new DataSource(baseSource).Schemas);
         }
 
         [Fact]
@@ -120,6 +127,7 @@ namespace FendeVel.Tests
             var user = new User("ann");
             user.IsGroup = true;
             Assert.Equal(UserType.Group, user.UserType);
+            Assert.True(User.Compare(new User("ann"), user) > 0);
             var system = new User("SYSTEM");
             system.IsGroup = true;
             Assert.True(system.IsSystem);
@@ -156,7 +164,7 @@ namespace FendeVel.Tests
             System.Threading.Thread.Sleep(20);
             args.Success = true;
             Assert.True(args.TimeSpan >= TimeSpan.FromMilliseconds(15));
-            Assert.Equal(ItemType.None, new FSNotifyChangeArgs(new Catalog("c"), DataHubAction.Delete).ItemType);
+            Assert.Equal(ItemType.Catalog, new FSNotifyChangeArgs(new Catalog("c"), DataHubAction.Delete).ItemType);
         }
     }
 }

@@ -145,8 +145,10 @@ namespace FendeVel.Tests
         public void SubmitAllForUserGroupServerAndSystemRevoke()
         {
             Privilege catalog = For(mAdmin.FindCatalog(mCatalog), "ann");
+            catalog.PrivilegeItems[PrivilegeName.Select].PrivilegeType = PrivilegeType.Grant;
             Assert.True(mAdmin.SubmitPrivilegeAll(catalog, PrivilegeType.Grant));
             Assert.StartsWith("GRANT ALL ON CATALOG", mNotices.Last().Content.ToUpper());
+            Assert.Equal((0, PrivilegeStatus.Direct), (catalog.CountChanged, catalog.PrivilegeItems[PrivilegeName.Select].Status));
             Assert.Equal(8, For(mAdmin.FindCatalog(mCatalog), "ann").CountType(PrivilegeType.Grant));
 
             Privilege group = For(mAdmin.FindDataService(mService), "ANALYSTS");

@@ -546,8 +546,8 @@ namespace FendeVel.Platform.FedServer
 				// Different PFMs
 				return false;
 			}
-			// Otherwise, they are the same when the IDs match.
-			return ( 0 == string.Compare( i1.ID, i2.ID, false ));
+			// Otherwise, they are the same when the parent names and IDs match, as in GetHashCode.
+			return ( 0 == string.Compare( i1.ParentName, i2.ParentName, false ) && 0 == string.Compare( i1.ID, i2.ID, false ));
 		}
 
 		public override bool Equals( object other )

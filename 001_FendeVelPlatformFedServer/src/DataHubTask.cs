@@ -341,7 +341,7 @@ namespace FendeVel.Platform.FedServer
 						const string SResults = "Results";
 						dhArgs.Results = FendeVel.Unity.DataAccess.DfxConnection.GetDataTable(
 							AdminHub.Connection,
-							dattr, 
+							sql, 
 							SResults); 
 						if (null != dhArgs.Results) 
 						{

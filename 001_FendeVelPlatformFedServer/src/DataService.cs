@@ -327,7 +327,8 @@ namespace FendeVel.Platform.FedServer
 		{
 			get
 			{
-				s_serviceDrivers = new Dictionary<ServiceType, List<DriverType>>();
+				// Filled in a local dictionary, so a reader on another thread never sees one half filled.
+				Dictionary<ServiceType, List<DriverType>> serviceDrivers = new Dictionary<ServiceType, List<DriverType>>();
 
 				// Initialize the ServiceType/DataService drivers for all row database data services so that the 
 				// Driver property is forced to be set.  Non-row oriented services (ex:BASE, SAP) do not require the 
@@ -372,9 +373,10 @@ namespace FendeVel.Platform.FedServer
 					default:
 						break;
 					}
-					s_serviceDrivers.Add( serviceType, types );
+					serviceDrivers.Add( serviceType, types );
 				}
-				return s_serviceDrivers;
+				s_serviceDrivers = serviceDrivers;
+				return serviceDrivers;
 			}
 		}
 		#endregion	// static utilities

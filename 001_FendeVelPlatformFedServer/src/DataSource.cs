@@ -55,13 +55,13 @@ namespace FendeVel.Platform.FedServer
             Owner = dsn.Owner;
             OwnerID = dsn.OwnerID;
             // Reading Schemas here rebuilds the cache from the copied Content and then clears it.
-            // Names are copied back only for a BASE driver, and only into the cache, not into
-            // Content.
+            // Names are copied back only for a BASE driver, and only into the cache field, so the
+            // getter does not rebuild from Content again, nor into Content.
             Schemas.Clear();
             if (dsn.IsGarretraDriver)
             {
                 foreach (string s in dsn.Schemas)
-                    Schemas.Add(s);
+                    mSchemaList.Add(s);
             }
         }
 

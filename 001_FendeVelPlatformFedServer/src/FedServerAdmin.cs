@@ -444,6 +444,7 @@ namespace FendeVel.Platform.FedServer
 				FedIomServer.Close();
 				((IomServer)FedIomServer).InfoMessage -= OnIomInfoMessage;
 				((IomServer)FedIomServer.AuthServer).InfoMessage -= OnIomInfoMessage;
+				((IomServer)FedIomServer.AuthServer).PropertyChanged -= OnAuthServerPropertyChanged;
 				FedIomServer = null;
 				Identity = null;
 				Notify("");
@@ -1299,7 +1300,7 @@ namespace FendeVel.Platform.FedServer
 					// statement runs at that role level.
 					sql += RolePhrase;
 					task.ExecuteNonQuery(sql, args);
-					task.ApplySubmit(PrivilegeType.None, args.Success);
+					task.ApplySubmit(privType, args.Success);
 					submitted = args.Success;
 					Notification(args);
 				}
@@ -1330,6 +1331,8 @@ namespace FendeVel.Platform.FedServer
 				FSNotifyChangeArgs args = new FSNotifyChangeArgs(privilege.ItemType.ToString());
 				args.Action = DataHubAction.PrivilegeSubmit;
 				args.Item = privilege;
+				// A changed item is of one of the three types, so at least one pass runs.
+				submitted = true;
 
 				// Changes are submitted in three passes: revokes (None) first, then grants, then
 				// denies. Each pass runs only if PrepareSubmit yields SQL for that type.
@@ -1339,7 +1342,7 @@ namespace FendeVel.Platform.FedServer
 					sql += RolePhrase;
 					task.ExecuteNonQuery(sql, args);
 					task.ApplySubmit(PrivilegeType.None, args.Success);
-					submitted = args.Success;
+					submitted &= args.Success;
 					if (bNotify)
 					{
 						Notification(args);
@@ -1355,9 +1358,8 @@ namespace FendeVel.Platform.FedServer
 					sql += RolePhrase;
 					task.ExecuteNonQuery(sql, args);
 					task.ApplySubmit(PrivilegeType.Grant, args.Success);
-					// The result always reflects the last pass that ran, so an earlier failed pass
-					// can be masked by a later success.
-					submitted = args.Success;
+					// The result is true only when every pass that ran succeeded.
+					submitted &= args.Success;
 					if (bNotify)
 					{
 						Notification(args);
@@ -1370,7 +1372,7 @@ namespace FendeVel.Platform.FedServer
 					sql += RolePhrase;
 					task.ExecuteNonQuery(sql, args);
 					task.ApplySubmit(PrivilegeType.Deny, args.Success);
-					submitted = args.Success;
+					submitted &= args.Success;
 					if (bNotify)
 					{
 						Notification(args);
@@ -1587,7 +1589,7 @@ namespace FendeVel.Platform.FedServer
 			if (setManager || setKey || setTrace)
 			{
 				// All chosen options go into one ALTER SERVER statement, in this order: key,
-				// manager and password, then trace path.
+				// manager and password, then trace path, with a comma only between two of them.
 				string sql = "alter server {options ";
 				if (setKey)
 				{
@@ -1595,11 +1597,11 @@ namespace FendeVel.Platform.FedServer
 				}
 				if (setManager)
 				{
-					sql = string.Format("{0}, xset sharedloginmanager '{1}', xset sharedloginpassword '{2}'", sql, Attr.DoubleUpSingle(uidManager), Attr.DoubleUpSingle(pwdManager));
+					sql = string.Format("{0}{1} xset sharedloginmanager '{2}', xset sharedloginpassword '{3}'", sql, setKey ? "," : string.Empty, Attr.DoubleUpSingle(uidManager), Attr.DoubleUpSingle(pwdManager));
 				}
 				if (setTrace)
 				{
-					sql = string.Format("{0}, xset TRACEFILEPATH '{1}'", sql, Attr.DoubleUpSingle(traceFilePath));
+					sql = string.Format("{0}{1} xset TRACEFILEPATH '{2}'", sql, (setKey || setManager) ? "," : string.Empty, Attr.DoubleUpSingle(traceFilePath));
 				}
 				sql += "}";
 				task.ExecuteSql(sql, args);

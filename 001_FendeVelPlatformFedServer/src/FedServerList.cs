@@ -194,7 +194,15 @@ namespace FendeVel.Platform.FedServer
 					keepers.Add(fs);
 				}
 			}
-			Clear();
+			foreach (FedServerAdmin fsa in this) 
+			{
+				// Only admins that are no longer registered are closed; reused keepers stay connected.
+				if (fsa.Connected && !keepers.Exists(keeper => object.ReferenceEquals(keeper, fsa))) 
+				{
+					fsa.Close();
+				}
+			}
+			base.Clear();
 			foreach (FedServerAdmin keeper in keepers) 
 			{
 				Add(keeper);

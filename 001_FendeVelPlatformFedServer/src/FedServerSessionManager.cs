@@ -231,10 +231,9 @@ namespace FendeVel.Platform.FedServer
         public FSNotifyChangeArgs(DataHubItem item, DataHubAction action)
         {
             _init();
-            // The item itself is not stored, so Item stays null and ItemType reports the
-            // explicitly set type, which is None by default.
             PropertyName = item.ItemType.ToString();
             Action = action;
+            Item = item;
         }
 
         /// <summary>

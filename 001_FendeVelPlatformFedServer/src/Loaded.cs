@@ -42,9 +42,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get { return this.IsSet(LoadedItem.CompleteDataService); }
 
-			// This setter ignores value and always passes Set only the flag, unlike the per-item
-			// setters below.
-			set { Set(LoadedItem.CompleteDataService); }
+			set { Set(LoadedItem.CompleteDataService, value); }
 		}
 
 		/// <summary>
@@ -54,7 +52,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get { return this.IsSet(LoadedItem.CompleteDataSource); }
 
-			set { Set(LoadedItem.CompleteDataSource); }
+			set { Set(LoadedItem.CompleteDataSource, value); }
 		}
 
 		/// <summary>
@@ -64,7 +62,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get { return IsSet(LoadedItem.CompleteCatalog); }
 
-			set { Set(LoadedItem.CompleteCatalog); }
+			set { Set(LoadedItem.CompleteCatalog, value); }
 		}
 
 		/// <summary>
@@ -74,7 +72,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get { return IsSet(LoadedItem.CompleteUser); }
 
-			set { Set(LoadedItem.CompleteUser); }
+			set { Set(LoadedItem.CompleteUser, value); }
 		}
 
 		/// <summary>

@@ -483,7 +483,7 @@ namespace FendeVel.Platform.FedServer
 					item.EntityName = (string)dataRow[Mapping.s_catalog_name];
 					break;
 				case InfoView.Schema_Privileges:
-					item.EntityType = ItemType.Catalog;
+					item.EntityType = ItemType.Schema;
 					item.EntityParentName = (string)dataRow[Mapping.s_catalog_name];
 					item.EntityName = (string)dataRow[Mapping.s_schema_name];
 					break;

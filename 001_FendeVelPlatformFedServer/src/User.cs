@@ -546,8 +546,8 @@ namespace FendeVel.Platform.FedServer
 				}
 				else
 				{
-					// Within one server, groups sort before users, and PUBLIC sorts first among
-					// groups. The remaining cases fall back to the base comparison.
+					// Within one server, groups sort before users, whichever comes first, and PUBLIC
+					// sorts first among groups. The remaining cases fall back to the base comparison.
 					if (i1.IsGroup)
 					{
 						if (i2.IsGroup)
@@ -570,6 +570,10 @@ namespace FendeVel.Platform.FedServer
 						{
 							value = -1;
 						}
+					}
+					else if (i2.IsGroup)
+					{
+						value = 1;
 					}
 
 					if (value == 0)

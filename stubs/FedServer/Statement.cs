@@ -215,16 +215,18 @@ namespace FedServerStandIn
             {
                 root.Value = config;
             }
+            bool first = true;
             while (!Accept("}"))
             {
                 if (mPos >= mTokens.Count)
                 {
                     throw Error("Syntax error: the option list is not closed.");
                 }
-                if (Accept(","))
+                if (Accept(",") == first)
                 {
-                    continue;
+                    throw Error("Syntax error: a comma stands only between two options.");
                 }
+                first = false;
                 bool drop = Accept("DROP");
                 if (!drop)
                 {
