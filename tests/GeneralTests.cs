@@ -10,7 +10,6 @@ namespace FendeVel.Tests
 {
     public class GeneralTests
     {
-        // G1
         [Fact]
         public void ConfigPropertyParsesFindsEditsAndRenders()
         {
@@ -83,7 +82,6 @@ namespace FendeVel.Tests
             return spec;
         }
 
-        // G2
         [Fact]
         public void ChameleonAppliesConfigAndWritesBackChanges()
         {
@@ -120,7 +118,6 @@ namespace FendeVel.Tests
             Assert.Null(spec.FindByLabel("nothing"));
         }
 
-        // G3
         [Fact]
         public void FlagsSortingAndComparisons()
         {

@@ -120,9 +120,7 @@ namespace FendeVel.Platform.General
         /// </summary>
         public override int GetHashCode()
         {
-            int hash = 23;
-
-            return hash;
+            return 23;
         }
         #endregion IComparable implementation support
 

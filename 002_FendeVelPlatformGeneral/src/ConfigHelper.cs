@@ -233,13 +233,10 @@ namespace FendeVel.Platform.General
                             seenValue = true;
                             break;
                         case '(':
-                            ConfigProperty subConfig = new ConfigProperty() { Key = key };
-                            ConfigProperty config = subConfig as ConfigProperty;
-                            int i0 = pos;
-                            string segment = express.Substring(i0);
+                            ConfigProperty config = new ConfigProperty() { Key = key };
                             // The nested call returns the characters it used, through its ')', so
                             // pos skips the nested text; "a=1;b=2)" adds 8.
-                            pos += GetPhrases(segment, ref config);
+                            pos += GetPhrases(express.Substring(pos), ref config);
 
                             propConfig.Elements.Add(config);
                             seenValue = true;
@@ -364,10 +361,7 @@ namespace FendeVel.Platform.General
                 int i1 = sub.IndexOf('=', pos+1);
                 if (i1 >= 0)
                 {
-                    string sub2 = sub.Substring(i1 + 1);
-                    string value = GetSegment(sub2);
-
-                    return value;
+                    return GetSegment(sub.Substring(i1 + 1));
                 }
             }
 
@@ -395,10 +389,8 @@ namespace FendeVel.Platform.General
 
             if (!string.IsNullOrEmpty(value))
             {
-                ConfigProperty config;
-                ConfigProperty cp = new ConfigProperty();
-                cp.Value = value;
-                config = cp as ConfigProperty;
+                ConfigProperty config = new ConfigProperty();
+                config.Value = value;
 
                 value = config.Value;
             }

@@ -416,7 +416,7 @@ namespace FendeVel.Platform.General
         }
         public ConfigProperty GetAll(string key, int startIndex)
         {
-            ConfigProperty p0 = new ConfigProperty();
+            ConfigProperty result = new ConfigProperty();
             if (HasElements)
             {
                 if (ConfigHelper.IsMultiChoiceKey(key))
@@ -430,16 +430,16 @@ namespace FendeVel.Platform.General
                         ConfigProperty p = Elements[i];
                         if (p.Equals(key))
                         {
-                            p0.Elements.Add(p);
+                            result.Elements.Add(p);
                         }
                     }
                 }
             }
-            return p0;
+            return result;
         }
         public ConfigProperty GetAll(string key, string subKey)
         {
-            ConfigProperty p0 = new ConfigProperty();
+            ConfigProperty result = new ConfigProperty();
             if (HasElements)
             {
                 for (int i = 0; i < Elements.Count; ++i)
@@ -447,15 +447,15 @@ namespace FendeVel.Platform.General
                     ConfigProperty p = Elements[i];
                     if (p.Equals(key) && p.Contains(subKey))
                     {
-                        p0.Elements.Add(p);
+                        result.Elements.Add(p);
                     }
                 }
             }
-            return p0;
+            return result;
         }
         public ConfigProperty GetAll(string key, ConfigProperty propMatch)
         {
-            ConfigProperty p0 = new ConfigProperty();
+            ConfigProperty result = new ConfigProperty();
             if (HasElements)
             {
                 for (int i = 0; i < Elements.Count; ++i)
@@ -463,11 +463,11 @@ namespace FendeVel.Platform.General
                     ConfigProperty p = Elements[i];
                     if (p.Equals(key) && p.Contains(propMatch))
                     {
-                        p0.Elements.Add(p);
+                        result.Elements.Add(p);
                     }
                 }
             }
-            return p0;
+            return result;
         }
 
         public ConfigProperty GetAllNot(string key)
@@ -756,7 +756,7 @@ namespace FendeVel.Platform.General
         {
             // Deletions are collected first and applied after the loop, because removing while
             // enumerating a List throws.
-            List<ConfigProperty> della = new List<ConfigProperty>();
+            List<ConfigProperty> removeList = new List<ConfigProperty>();
             if (HasElements)
             {
                 foreach (ConfigProperty p in Elements)
@@ -769,10 +769,10 @@ namespace FendeVel.Platform.General
                     }
                     if (p.IsDrop)
                     {
-                        della.Add(p);
+                        removeList.Add(p);
                     }
                 }
-                foreach (ConfigProperty p in della)
+                foreach (ConfigProperty p in removeList)
                 {
                     Elements.Remove(p);
                 }
@@ -823,7 +823,7 @@ namespace FendeVel.Platform.General
         {
             if (HasElements)
             {
-                List<ConfigProperty> della = new List<ConfigProperty>();
+                List<ConfigProperty> removeList = new List<ConfigProperty>();
                 bool isMatch = false;
                 string[] keys = multiKeys.Split(',');
                 for (int i = startIndex; i < Count; ++i)
@@ -839,10 +839,10 @@ namespace FendeVel.Platform.General
                     }
                     if (matching && isMatch != false || !matching && isMatch == false)
                     {
-                        della.Add(p);
+                        removeList.Add(p);
                     }
                 }
-                foreach (ConfigProperty p in della)
+                foreach (ConfigProperty p in removeList)
                 {
                     Elements.Remove(p);
                 }
@@ -1074,7 +1074,7 @@ namespace FendeVel.Platform.General
             if (isKey)
             {
                 if (punct)
-                    sb.Append(DemoPrefix);
+                    sb.Append(PunctPrefix);
                 sb.Append(m_key);
                 sb.Append('=');
             }
@@ -1104,7 +1104,7 @@ namespace FendeVel.Platform.General
                     else
                     {
                         if (punct)
-                            sb.Append(p.DemoPrefix);
+                            sb.Append(p.PunctPrefix);
                         if (!p.IsDrop || punct)
                         {
                             string childValue = expandValue(p.m_key, p.m_value);
@@ -1189,13 +1189,13 @@ namespace FendeVel.Platform.General
         /// </summary>
         internal string ToBNFString(int level, bool punct)
         {
-            int demoMaxKeySizeAt1 = 1;
+            const int commandLevel = 1;
             bool isKey = !String.IsNullOrEmpty(m_key);
 
             StringBuilder sb = new StringBuilder();
             if (isKey)
             {
-                if (level == demoMaxKeySizeAt1)
+                if (level == commandLevel)
                     sb.Append(BnfPrefix);
                 sb.Append(m_key);
                 sb.Append(' ');
@@ -1228,7 +1228,7 @@ namespace FendeVel.Platform.General
                     else
                     {
                         // A child leaf is prefixed by its own state, not its parent's.
-                        if (level == demoMaxKeySizeAt1)
+                        if (level == commandLevel)
                             sb.Append(p.BnfPrefix);
                         if (p.IsDrop)
                         {
@@ -1269,7 +1269,7 @@ namespace FendeVel.Platform.General
         }
         
         #region Prefix
-        private string DemoPrefix
+        private string PunctPrefix
         {
             get
             {
@@ -1363,10 +1363,8 @@ namespace FendeVel.Platform.General
 
         static ConfigProperty()
         {
-            ConfigProperty empty = new ConfigProperty();
             // The shared Empty instance is mutable, so a change to it is seen by every caller.
-            empty.Key = String.Empty;
-            s_empty = empty;
+            s_empty = new ConfigProperty { Key = String.Empty };
         }
 
         public static ConfigProperty Empty
@@ -1382,39 +1380,27 @@ namespace FendeVel.Platform.General
         #region Operators
         public static bool operator ==(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res == 0);
-            return result;
+            return Compare(i1, i2) == 0;
         }
         public static bool operator !=(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res != 0);
-            return result;
+            return Compare(i1, i2) != 0;
         }
         public static bool operator <(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res < 0);
-            return result;
+            return Compare(i1, i2) < 0;
         }
         public static bool operator <=(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res <= 0);
-            return result;
+            return Compare(i1, i2) <= 0;
         }
         public static bool operator >(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res > 0);
-            return result;
+            return Compare(i1, i2) > 0;
         }
         public static bool operator >=(ConfigProperty i1, ConfigProperty i2)
         {
-            int res = ConfigProperty.Compare(i1, i2);
-            bool result = (res >= 0);
-            return result;
+            return Compare(i1, i2) >= 0;
         }
         public override bool Equals(object other)
         {
@@ -1436,8 +1422,7 @@ namespace FendeVel.Platform.General
         /// </summary>
         public override int GetHashCode()
         {
-            int result = 23; //You are not IInterable so you don't implement it
-            return result;
+            return 23; //You are not IInterable so you don't implement it
         }
         #endregion
         public static int Compare(ConfigProperty i1, ConfigProperty i2)
@@ -1463,10 +1448,8 @@ namespace FendeVel.Platform.General
 
         public int CompareKey(string key)
         {
-            int result = 0;
             // Key comparison here ignores case, unlike Compare.
-            result = String.Compare(Key, key, true);
-            return result;
+            return String.Compare(Key, key, true);
         }
 
         #endregion

@@ -93,9 +93,9 @@ namespace FendeVel.Platform.General
         MethodInfo func = null;
         // Looks up CompareTo taking the object's own type, then each base type up to object, so
         // the non-generic CompareTo(object) is found last.
-        for (Type comparitor = type1; (!bCompared) && comparitor != null; comparitor = comparitor.BaseType)
+        for (Type argType = type1; (!bCompared) && argType != null; argType = argType.BaseType)
         {
-          func = type1.GetMethod(CompareTo, new Type[] { comparitor });
+          func = type1.GetMethod(CompareTo, new Type[] { argType });
           if (func != null)
           {
             compare = (int)func.Invoke(obj1, new object[] { obj2 });

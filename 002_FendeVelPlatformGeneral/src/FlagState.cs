@@ -128,7 +128,7 @@ namespace FendeVel.Platform.General
         public override int GetHashCode()
         {
             // Always returns 0, so all instances share one hash.
-            return (int)(Value - Value);
+            return 0;
         }
 
         public override bool Equals(object obj)
@@ -173,8 +173,7 @@ namespace FendeVel.Platform.General
         #region C#
         public static implicit operator FlagState(uint flags)
         {
-            FlagState state = new FlagState(flags);
-            return state;
+            return new FlagState(flags);
         }
         #endregion
     }
@@ -262,13 +261,11 @@ namespace FendeVel.Platform.General
         #region C#
         public static implicit operator FlagState<T>(T flags)
         {
-            FlagState<T> state = new FlagState<T>(flags);
-            return state;
+            return new FlagState<T>(flags);
         }
         public static implicit operator FlagState<T>(uint flags)
         {
-            FlagState<T> state = new FlagState<T>(flags);
-            return state;
+            return new FlagState<T>(flags);
         }
         #endregion
     }
