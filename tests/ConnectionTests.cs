@@ -32,7 +32,6 @@ namespace FendeVel.Tests
             }
         }
 
-        // D4
         [Fact]
         public void SelectGivesACursorOfTypedValues()
         {
@@ -91,7 +90,6 @@ namespace FendeVel.Tests
             Assert.Equal(CursorNextTypes.EOF, conn.Select("SELECT 1 WHERE 0").Next());
         }
 
-        // D5
         [Fact]
         public void StatementsParametersAndTransactions()
         {
@@ -163,7 +161,6 @@ namespace FendeVel.Tests
             Assert.False(conn.SetCommitEvery(-1));
         }
 
-        // D6
         [Fact]
         public void Metadata()
         {
@@ -223,7 +220,6 @@ namespace FendeVel.Tests
             Assert.Throws<IxroRelException>(() => conn.GetDriverName());
         }
 
-        // D7
         [Fact]
         public void TableDefinitionsGenerateRunnableDdl()
         {
@@ -275,7 +271,6 @@ namespace FendeVel.Tests
             Assert.Null(conn.GetTableDef("copy", null, null));
         }
 
-        // D8
         [Fact]
         public void StatementGenerationBindsValuesAsParameters()
         {
@@ -331,7 +326,6 @@ namespace FendeVel.Tests
             Assert.Equal(1, Count(conn, "t"));
         }
 
-        // D9
         [Fact]
         public void BulkLoadWritesWhenTheBufferFills()
         {

@@ -21,7 +21,6 @@ namespace FendeVel.Tests
             return file;
         }
 
-        // D1
         [Fact]
         public void ConnectStringTools()
         {
@@ -50,7 +49,6 @@ namespace FendeVel.Tests
             Assert.Contains("PWD", ds.GetErrorMessage());
         }
 
-        // D2
         [Fact]
         public void RegisteredDataSourcesAndSavedConnections()
         {
@@ -99,7 +97,6 @@ namespace FendeVel.Tests
             Assert.NotEmpty(ds.GetErrorMessage());
         }
 
-        // D3
         [Fact]
         public void ConnectingByFileDsnAndCache()
         {
@@ -155,7 +152,6 @@ namespace FendeVel.Tests
             Assert.Equal("The data source could not be created.", Assert.Throws<IxroRelException>(() => IxroRel.GetDataSource((DataSourceTypes)9)).Message);
         }
 
-        // D10
         [Fact]
         public void SqlTypeMapping()
         {

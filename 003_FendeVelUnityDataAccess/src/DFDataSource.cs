@@ -43,14 +43,12 @@ namespace FendeVel.Unity.DataAccess
         public virtual IDFConnection ConnectWithCache(string dsnName, DataSourceTypes type)
         {
             // A zero IntPtr is passed in place of the extra native argument.
-            IntPtr inPtr = new IntPtr(0);
-            return ConnectWithCache(dsnName, type, inPtr);
+            return ConnectWithCache(dsnName, type, IntPtr.Zero);
         }
 
         public virtual IDFConnection Connect(string connectString)
         {
-            IntPtr inPtr = new IntPtr(0);
-            return Connect(connectString, inPtr);
+            return Connect(connectString, IntPtr.Zero);
         }
 
         public void Dispose()

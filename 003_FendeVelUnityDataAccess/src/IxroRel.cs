@@ -17,7 +17,7 @@ namespace FendeVel.Unity.DataAccess
         public static IDFDataSource GetDataSource(DataSourceTypes srcType)
         {
             DFDataSource ds = new DFDataSource();
-            if (ds.Initialize(srcType) == true)
+            if (ds.Initialize(srcType))
                 return ds;
             else
                 throw new IxroRelException("DataSourceCreationError");
@@ -27,7 +27,7 @@ namespace FendeVel.Unity.DataAccess
         public static IDFDataSource GetDataSource()
         {
             DFDataSource ds = new DFDataSource();
-            if (ds.Initialize(DataSourceTypes.Null) == true)
+            if (ds.Initialize(DataSourceTypes.Null))
                 return ds;
             else
                 throw new IxroRelException("DataSourceCreationError");
