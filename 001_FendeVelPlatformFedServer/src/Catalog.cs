@@ -123,7 +123,7 @@ namespace FendeVel.Platform.FedServer
         public string ExternalName
         {
             get { return mExternalName; }
-            set { mExternalName = value; Notify("externalName"); }
+            set { mExternalName = value; Notify(Attr.ExternalName); }
         }
 
         /// <summary>

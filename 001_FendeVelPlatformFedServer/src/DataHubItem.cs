@@ -197,7 +197,7 @@ namespace FendeVel.Platform.FedServer
                     if (this.IsCatalog || this.IsSchema || this.IsDataSource)
 					{
 						// This configuration element must exist
-						m_config.Key = "OPTIONS";
+						m_config.Key = KeyWords.AttrOptions;
 					}
 				}
 				return m_config;
@@ -251,7 +251,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				SetName(value);
-				Notify("name");
+				Notify(Attr.Name);
 			}
 			get { return mName; }
 		}
@@ -273,7 +273,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mParentName = value;
-				Notify("parentName");
+				Notify(Attr.ParentName);
 			}
 			get { return mParentName; }
 		}
@@ -350,7 +350,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mDescription = value;
-				Notify("description");
+				Notify(Attr.Description);
 			}
 			get { return mDescription; }
 		}

@@ -118,7 +118,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mDomain = value;
-				Notify("domain");
+				Notify(Attr.Domain);
 			}
 			// Falls back to Name when no domain is stored.
 			get { return (string.IsNullOrEmpty(mDomain)) ? Name : mDomain; }
@@ -136,7 +136,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mServiceType = value;
-				Notify("serviceType");
+				Notify(Attr.ServiceType);
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace FendeVel.Platform.FedServer
 			{
 				// A null value throws from Trim.
 				mVersion = value.Trim();
-				Notify( "version" );
+				Notify( Attr.Version );
 			}
 		}
 
@@ -169,7 +169,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mCatalog = value;
-				Notify( "catalog" );
+				Notify( Attr.Catalog );
 			}
 			get { return mCatalog; }
 		}
@@ -274,7 +274,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			// Searches the CONOPTS element using a DRIVER property carrying driverName. Reading
 			// Config creates it if absent.
-			return this.Config.Get( "CONOPTS", new FendeVel.Platform.General.ConfigProperty( "DRIVER", driverName ) );
+			return this.Config.Get( KeyWords.AttrConopts, new FendeVel.Platform.General.ConfigProperty( KeyWords.AttrDriver, driverName ) );
         }
         #region overrides
 		public override ItemType ItemType
@@ -290,7 +290,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			// Case-sensitive. "SERVER" maps to GARRETRA_TABLE_SERVER, and ServiceTypeToString maps
 			// it back, so the pair round-trips. Unknown names give None.
-			if ( 0 == string.Compare( serviceTypeName, "SERVER" ) )
+			if ( 0 == string.Compare( serviceTypeName, KeyWords.AttrGarretraTableServer ) )
 			{
 				return ServiceType.GARRETRA_TABLE_SERVER;
 			}
@@ -302,7 +302,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			if ( serviceType == ServiceType.GARRETRA_TABLE_SERVER )
 			{
-				return "SERVER";
+				return KeyWords.AttrGarretraTableServer;
 			}
 			return serviceType.ToString();
 		}

@@ -165,7 +165,7 @@ namespace FendeVel.Platform.FedServer
                 // therefore valid only through the second branch, which does not consult
                 // base.IsValid.
                 return base.IsValid && !string.IsNullOrEmpty(DataServiceName) && !IsGarretraDriver
-                    || !string.IsNullOrEmpty(Content.ValueOf("CATALOG"))
+                    || !string.IsNullOrEmpty(Content.ValueOf(KeyWords.AttrCatalog))
                         && Schemas.Count > 0;
             }
         }
@@ -192,7 +192,7 @@ namespace FendeVel.Platform.FedServer
                 // Created on first read with key CONTENT, so reads never return null, even after
                 // null was assigned.
                 if (mContent == null)
-                    mContent = new ConfigProperty { Key = "CONTENT" };
+                    mContent = new ConfigProperty { Key = KeyWords.AttrContent };
                 return mContent; 
             }
             set { mContent = value; Notify("Content"); }
@@ -228,17 +228,17 @@ namespace FendeVel.Platform.FedServer
         /// </summary>
         public string Catalog
         {
-            get { return this.Content.ValueOf("CATALOG"); }
+            get { return this.Content.ValueOf(KeyWords.AttrCatalog); }
             set 
             {
                 // A null or empty catalog removes the CATALOG entry instead of storing an empty
                 // value. A non-empty value is written with braces.
                 if (string.IsNullOrEmpty(value))
-                    Content.Remove("CATALOG");
+                    Content.Remove(KeyWords.AttrCatalog);
                 else
                 {
-                    Content.Set("CATALOG", value);
-                    ConfigProperty cfg = Content.Get("CATALOG");
+                    Content.Set(KeyWords.AttrCatalog, value);
+                    ConfigProperty cfg = Content.Get(KeyWords.AttrCatalog);
                     if (cfg != null)
                         cfg.UseBraces = true;
                 }
@@ -260,11 +260,11 @@ namespace FendeVel.Platform.FedServer
                 if (mSchemaList == null || mSchemaList.Count == 0)
                 {
                     mSchemaList = new List<string>();
-                    ConfigProperty schemaCfg = Content.GetAll("SCHEMA");
+                    ConfigProperty schemaCfg = Content.GetAll(KeyWords.AttrSchema);
                     string schemaName = null;
                     foreach (ConfigProperty cfg in schemaCfg.Elements)
                     {
-                        schemaName = cfg.ValueOf("NAME");
+                        schemaName = cfg.ValueOf(KeyWords.AttrName);
                         if (!string.IsNullOrEmpty(schemaName))
                             mSchemaList.Add(schemaName);
                     }
@@ -298,11 +298,11 @@ namespace FendeVel.Platform.FedServer
                 ConfigProperty newParms = new ConfigProperty();
                 foreach (string s in mSchemaList)
                 {
-                    parm = new ConfigProperty("NAME", s);
+                    parm = new ConfigProperty(KeyWords.AttrName, s);
                     parm.UseBraces = true;
-                    newParms.Add("SCHEMA", parm);
+                    newParms.Add(KeyWords.AttrSchema, parm);
                 }
-                ConfigProperty parms = Content.GetAll("SCHEMA");
+                ConfigProperty parms = Content.GetAll(KeyWords.AttrSchema);
                 foreach (ConfigProperty p in parms.Elements)
                 {
                     if (!newParms.Contains(p))
@@ -337,7 +337,7 @@ namespace FendeVel.Platform.FedServer
                 // Reads true when the driver is BASE, security is on, or TS_SQL is missing or
                 // empty; it reads false only when TS_SQL is explicitly false and neither of the
                 // others holds.
-                string ts_sql = Config.ValueOf("TS_SQL");
+                string ts_sql = Config.ValueOf(KeyWords.AttrGarretraSql);
                 return IsGarretraDriver || GarretraSecurity || string.IsNullOrEmpty(ts_sql) || ModelUtility.IsTrue(ts_sql);
             }
             set
@@ -345,7 +345,7 @@ namespace FendeVel.Platform.FedServer
                 // The same override applies on write, so false is stored only when the driver is
                 // not BASE and security is off; otherwise TS_SQL is written as true.
                 value = value || IsGarretraDriver || GarretraSecurity;
-                Config.Set("TS_SQL", ModelUtility.ToString(value));
+                Config.Set(KeyWords.AttrGarretraSql, ModelUtility.ToString(value));
             }
         }
         /// <summary>
@@ -358,13 +358,13 @@ namespace FendeVel.Platform.FedServer
             {
                 // A missing or empty TS_SECURITY counts as enabled, which in turn forces GarretraSql
                 // on.
-                string ts_sec = Config.ValueOf("TS_SECURITY");
+                string ts_sec = Config.ValueOf(KeyWords.AttrGarretraSecurity);
                 return string.IsNullOrEmpty(ts_sec) || ModelUtility.IsTrue(ts_sec);
             }
             set
             {
                 bool b = GarretraSecurity;
-                Config.Set("TS_SECURITY", ModelUtility.ToString(value));
+                Config.Set(KeyWords.AttrGarretraSecurity, ModelUtility.ToString(value));
             }
         }
 
@@ -380,7 +380,7 @@ namespace FendeVel.Platform.FedServer
                 // to Config when none exists.
                 if (IsShared)
                 {
-                    ConfigProperty grpCfg = Content.Get("GROUP");
+                    ConfigProperty grpCfg = Content.Get(KeyWords.AttrGroup);
                     if (grpCfg != null)
                         return grpCfg.Value;
                 }
@@ -392,10 +392,10 @@ namespace FendeVel.Platform.FedServer
                 // itself.
                 if (!string.IsNullOrEmpty(value))
                 {
-                    ConfigProperty grpCfg = Content.Get("GROUP");
+                    ConfigProperty grpCfg = Content.Get(KeyWords.AttrGroup);
                     if (grpCfg == null)
                     {
-                        grpCfg = new ConfigProperty("GROUP", value);
+                        grpCfg = new ConfigProperty(KeyWords.AttrGroup, value);
                         grpCfg.UseBraces = true;
                         Content.Add(grpCfg);
                     }
@@ -406,7 +406,7 @@ namespace FendeVel.Platform.FedServer
                     }
                 }
                 else
-                    Content.Remove("GROUP");
+                    Content.Remove(KeyWords.AttrGroup);
             }
         }
  
@@ -419,17 +419,17 @@ namespace FendeVel.Platform.FedServer
             {
                 // Never returns null: a missing CREDENTIALS_SEARCH_ORDER is created as PERSONAL
                 // and added to Config, so even a plain read can change Config.
-                ConfigProperty cso = Config.Get("CREDENTIALS_SEARCH_ORDER");
+                ConfigProperty cso = Config.Get(KeyWords.AttrCSO);
                 if (cso == null)
                 {
-                    cso = new ConfigProperty("CREDENTIALS_SEARCH_ORDER", "PERSONAL");
+                    cso = new ConfigProperty(KeyWords.AttrCSO, KeyWords.AttrPersonal);
                     Config.Add(cso);
                 }
                 return cso;
             }
             set
             {
-                ConfigProperty cso = Config.Get("CREDENTIALS_SEARCH_ORDER");
+                ConfigProperty cso = Config.Get(KeyWords.AttrCSO);
                 // When no entry exists, a new one is built from the given property and added;
                 // otherwise only its value is copied.
                 if (cso == null)
@@ -449,8 +449,8 @@ namespace FendeVel.Platform.FedServer
             // This is a substring test, so any order containing SHARED, e.g. "SHARED PERSONAL",
             // counts as shared. Setting replaces the whole order with the single value SHARED or
             // PERSONAL.
-            get { return CredentialSearchOrder.Contains("SHARED"); }
-            set { CredentialSearchOrder = value ? "SHARED" : "PERSONAL"; }
+            get { return CredentialSearchOrder.Contains(KeyWords.AttrShared); }
+            set { CredentialSearchOrder = value ? KeyWords.AttrShared : KeyWords.AttrPersonal; }
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace FendeVel.Platform.FedServer
                 // Otherwise DRIVER is parsed, and a missing or unknown name gives None.
                 if (string.Compare(DataServiceName, DriverType.BASE.ToString(), true) == 0)
                     return DriverType.BASE;
-                string drvName = Content.ValueOf("DRIVER");
+                string drvName = Content.ValueOf(KeyWords.AttrDriver);
                 return StringUtil.FromString<DriverType>(drvName, DriverType.None);
             }
             set
@@ -481,7 +481,7 @@ namespace FendeVel.Platform.FedServer
                 // Only DRIVER is written, so under a service named BASE a later read still returns
                 // BASE whatever value was set.
                 string drvName = value.ToString();
-                Content.Set("DRIVER", drvName);
+                Content.Set(KeyWords.AttrDriver, drvName);
             }
         }
         #endregion

@@ -124,7 +124,7 @@ namespace FendeVel.Platform.FedServer
             set
             {
                 this.mOwner = value;
-                this.Notify("owner");
+                this.Notify(Attr.Owner);
             }
         }
 
@@ -152,7 +152,7 @@ namespace FendeVel.Platform.FedServer
             set
             {
                 this.mPassword = value;
-                this.Notify("password");
+                this.Notify(Attr.Password);
             }
         }
 
@@ -163,7 +163,7 @@ namespace FendeVel.Platform.FedServer
             set
             {
                 this.mMappedTo = value;
-                this.Notify("mappedTo");
+                this.Notify(Attr.MappedTo);
             }
         }
 

@@ -115,7 +115,7 @@ namespace FendeVel.Platform.FedServer
 				Credentials credentials = new Credentials();
 				if (Config != null)
 				{
-					ConfigProperty prop = Config.Get("SHAREDLOGINMANAGER");
+					ConfigProperty prop = Config.Get(Attr.SharedLoginManager);
 					if (prop != null)
 					{
 						credentials.UserID = prop.Value;
@@ -130,7 +130,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get
 			{
-				ConfigProperty prop = Config.Get("SHAREDLOGINKEY");
+				ConfigProperty prop = Config.Get(Attr.SharedLoginKey);
 				return prop == null ? string.Empty : prop.Value;
 			}
 		}
@@ -140,7 +140,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			get
 			{
-				ConfigProperty prop = Config.Get("TRACEFILEPATH");
+				ConfigProperty prop = Config.Get(Attr.TraceFilePath);
 				return prop == null ? string.Empty : prop.Value;
 			}
 		}
@@ -597,9 +597,9 @@ namespace FendeVel.Platform.FedServer
 			ConfigProperty connectAttr = GetConnectionAttr(userLogin);
 			// With no credentials, SSPI=YES is added so the open uses integrated security, unless
 			// the attributes already name SSPI.
-			if (userLogin == null && !connectAttr.Contains("SSPI"))
+			if (userLogin == null && !connectAttr.Contains(KeyWords.AttrSSPI))
 			{
-				connectAttr.Add("SSPI", "YES");
+				connectAttr.Add(KeyWords.AttrSSPI, KeyWords.AttrYes);
 			}
 			string connectString = connectAttr.ToPropertyString();
 			connectString = StringUtil.RemoveWhiteSpace(connectString);
@@ -641,7 +641,7 @@ namespace FendeVel.Platform.FedServer
 			Identity = null;
 			// The password value is obscured before the connect string is put into the
 			// notification content.
-			args.Content = StringUtil.ObscureValue(connectString, "PWD");
+			args.Content = StringUtil.ObscureValue(connectString, KeyWords.AttrPWD);
 			try
 			{
 				args.Start();
@@ -1193,7 +1193,7 @@ namespace FendeVel.Platform.FedServer
 				{
 					// Server-level (DataHub) entities are queried as the special "__SERVER__" data
 					// service.
-					entity = new DataService("__SERVER__");
+					entity = new DataService(KeyWords.AttrDataHubServiceName);
 				}
 				TaskPrivilege task = new TaskPrivilege(this);
 				task.Entity = entity;
@@ -1279,7 +1279,7 @@ namespace FendeVel.Platform.FedServer
 						{
 							// Administrators who are not the system user cannot change items whose
 							// grantor is SYSTEM.
-							if (isSystemUser || (IsAdministrator && string.Compare(item.Grantor, "SYSTEM") != 0))
+							if (isSystemUser || (IsAdministrator && string.Compare(item.Grantor, KeyWords.AttrSystem) != 0))
 							{
 								item.PrivilegeType = privType;
 							}
@@ -1612,16 +1612,16 @@ namespace FendeVel.Platform.FedServer
 				{
 					if (setManager)
 					{
-						Config.Set("SHAREDLOGINMANAGER", uidManager);
-						Config.Set("SHAREDLOGINPASSWORD", pwdManager);
+						Config.Set(Attr.SharedLoginManager, uidManager);
+						Config.Set(Attr.SharedLoginPassword, pwdManager);
 					}
 					if (setKey)
 					{
-						Config.Set("SHAREDLOGINKEY", sharedLoginKey);
+						Config.Set(Attr.SharedLoginKey, sharedLoginKey);
 					}
 					if (setTrace)
 					{
-						Config.Set("TRACEFILEPATH", traceFilePath);
+						Config.Set(Attr.TraceFilePath, traceFilePath);
 					}
 				}
 				Notification(args);
@@ -1633,7 +1633,7 @@ namespace FendeVel.Platform.FedServer
 				task.ExecuteSql("ALTER SERVER {OPTIONS DROP TRACEFILEPATH}", args);
 				if (args.Success)
 				{
-					Config.Set("TRACEFILEPATH", traceFilePath);
+					Config.Set(Attr.TraceFilePath, traceFilePath);
 				}
 				Notification(args);
 			}

@@ -25,7 +25,7 @@ namespace FendeVel.Platform.FedServer
                 // Only credential values get escaped; other keys are passed through unchanged.
                 // With braces enabled on the property, the value is only escaped, not wrapped
                 // again.
-                if (key == "PWD" || key == "UID")
+                if (key == KeyWords.AttrPWD || key == KeyWords.AttrUID)
                     expandedValue = expandConnectionStringValue(value, !UseBraces);
                 return expandedValue;
             }
@@ -70,18 +70,18 @@ namespace FendeVel.Platform.FedServer
                 Trace.WriteLine("This is a problem.");
             }
             ConfigProperty attributes = new FedSvrConfigProperty();
-            attributes.Add("DFXTYPE", "TKTS");
-            attributes.Add("DRIVER", Driver);
-            attributes.Add("SERVER", server);
+            attributes.Add(KeyWords.AttrDfxType, KeyWords.AttrTKTS);
+            attributes.Add(KeyWords.AttrDriver, Driver);
+            attributes.Add(KeyWords.AttrServer, server);
             // Concatenation with an empty string converts the integer port to text, e.g. 2171
             // becomes "2171".
-            attributes.Add("PORT", "" + Port);
-            attributes.Add("PROTOCOL", Protocol);
+            attributes.Add(KeyWords.AttrPort, "" + Port);
+            attributes.Add(KeyWords.AttrProtocol, Protocol);
             if (SSPI)
             {
-                attributes.Add("SSPI", "YES");
+                attributes.Add(KeyWords.AttrSSPI, KeyWords.AttrYes);
             }
-            attributes.Add("CONOPTS", Conopts);
+            attributes.Add(KeyWords.AttrConopts, Conopts);
             // Properties is appended last, after the fixed keys.
             attributes.Add(Properties);
             return attributes;
@@ -92,22 +92,22 @@ namespace FendeVel.Platform.FedServer
             // The raw string is stored before parsing, so later steps, including
             // GetLoggedInCredentials, read the new value.
             mConnectedConnect = connectStr;
-            ConfigProperty properties = new ConfigProperty { Key = "CONNECT", Value = connectStr };
+            ConfigProperty properties = new ConfigProperty { Key = KeyWords.Connect, Value = connectStr };
             ConfigProperty attr;
 
-            attr = properties.Get("DRIVER");
+            attr = properties.Get(KeyWords.AttrDriver);
             if (null != attr)
             {
                 Driver = attr.Value;
             }
 
-            attr = properties.Get("SERVER");
+            attr = properties.Get(KeyWords.AttrServer);
             if (null != attr)
             {
                 Server = attr.Value;
             }
 
-            attr = properties.Get("PORT");
+            attr = properties.Get(KeyWords.AttrPort);
             if (null != attr)
             {
                 int port = 0;
@@ -118,18 +118,18 @@ namespace FendeVel.Platform.FedServer
                 }
             }
 
-            attr = properties.Get("PROTOCOL");
+            attr = properties.Get(KeyWords.AttrProtocol);
             if (null != attr)
             {
                 Protocol = attr.Value;
             }
 
-            attr = properties.Get("CONOPTS");
+            attr = properties.Get(KeyWords.AttrConopts);
             if (null != attr)
             {
                 Conopts = attr.Value;
             }
-            attr = properties.Get("SSPI");
+            attr = properties.Get(KeyWords.AttrSSPI);
             if (null != attr)
             {
                 // An SSPI key with an empty value counts as on; otherwise only values starting
@@ -158,8 +158,8 @@ namespace FendeVel.Platform.FedServer
             // sign in.
             if (!SSPI && null != Credentials)
             {
-                properties.Add("UID", Credentials.UserID);
-                properties.Add("PWD", Credentials.Password);
+                properties.Add(KeyWords.AttrUID, Credentials.UserID);
+                properties.Add(KeyWords.AttrPWD, Credentials.Password);
             }
             return properties;
         }
@@ -171,11 +171,11 @@ namespace FendeVel.Platform.FedServer
             {
                 // Explicit credentials override integrated sign-on, so SSPI is removed before UID
                 // and PWD are added.
-                attributes.Remove("SSPI");
+                attributes.Remove(KeyWords.AttrSSPI);
                 if (!String.IsNullOrEmpty(userLogin.UserID))
-                    attributes.Add("UID", userLogin.UserID, true);
+                    attributes.Add(KeyWords.AttrUID, userLogin.UserID, true);
                 if (!String.IsNullOrEmpty(userLogin.Password))
-                    attributes.Add("PWD", userLogin.Password, true);
+                    attributes.Add(KeyWords.AttrPWD, userLogin.Password, true);
             }
             return attributes;
         }
@@ -188,14 +188,14 @@ namespace FendeVel.Platform.FedServer
                 // rather than sending partial values.
                 if (loggedIn.SSPI || !loggedIn.IsValid)
                 {
-                    config.Add("SSPI", "YES");
+                    config.Add(KeyWords.AttrSSPI, KeyWords.AttrYes);
                 }
                 else
                 {
                     if (!String.IsNullOrEmpty(loggedIn.UserID))
-                        config.Add("UID", loggedIn.UserID, true);
+                        config.Add(KeyWords.AttrUID, loggedIn.UserID, true);
                     if (!String.IsNullOrEmpty(loggedIn.Password))
-                        config.Add("PWD", loggedIn.Password, true);
+                        config.Add(KeyWords.AttrPWD, loggedIn.Password, true);
                 }
                 // True means a logged-in session exists, even if only SSPI was added.
                 return true;
@@ -207,9 +207,9 @@ namespace FendeVel.Platform.FedServer
         {
             ConfigProperty attributes = GetConnectionAttr();
 
-            ConfigProperty conopts = attributes.Get("CONOPTS");
+            ConfigProperty conopts = attributes.Get(KeyWords.AttrConopts);
             if (conopts != null)
-                conopts.Value = String.Format("{0}='{1}'", "DSN", dsnName);
+                conopts.Value = String.Format("{0}='{1}'", KeyWords.AttrDSN, dsnName);
 
             AddLoggedInCredentials(attributes);
 
@@ -223,9 +223,9 @@ namespace FendeVel.Platform.FedServer
             {
                 ConfigProperty configProperties = new ConfigProperty { Value = ConnectedConnectString };
                 ConfigProperty sspiKey, userKey, passKey;
-                sspiKey = configProperties.Get("SSPI");
-                userKey = configProperties.Get("UID");
-                passKey = configProperties.Get("PWD");
+                sspiKey = configProperties.Get(KeyWords.AttrSSPI);
+                userKey = configProperties.Get(KeyWords.AttrUID);
+                passKey = configProperties.Get(KeyWords.AttrPWD);
 
                 Credentials loginCredentials = new Credentials();
 
@@ -239,8 +239,8 @@ namespace FendeVel.Platform.FedServer
                 if (null != userKey && null != passKey)
                 {
                     DFDataSource dfds = (FendeVel.Unity.DataAccess.DFDataSource)IxroRel.GetDataSource();
-                    string userName = dfds.GetConnectStringElement(ConnectedConnectString, "UID");
-                    string pwdName = dfds.GetConnectStringElement(ConnectedConnectString, "PWD");
+                    string userName = dfds.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrUID);
+                    string pwdName = dfds.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrPWD);
                     loginCredentials.UserID = userName;
                     loginCredentials.Password = pwdName;
 
@@ -305,9 +305,9 @@ namespace FendeVel.Platform.FedServer
             // Each init takes a new ID, so Init or a copy construction gives the object a fresh
             // identity.
             FedServerID = IDGenerator.InternalGen.NextID;
-            Driver = "REMTS";
+            Driver = KeyWords.AttrRemts;
             Port = DefaultPort;
-            Protocol = "BRIDGE";
+            Protocol = KeyWords.AttrBridge;
             Properties = string.Empty;
             LastUse = DateTime.MinValue;
             LoginTime = DateTime.MinValue;

@@ -126,7 +126,7 @@ namespace FendeVel.Platform.FedServer
 		/// </summary>
 		internal static ServiceType StringToDataServiceType(string serviceTypeName)
 		{
-			if (string.Compare(serviceTypeName, "SERVER") == 0 || string.Compare(serviceTypeName, "SERVER") == 0)
+			if (string.Compare(serviceTypeName, KeyWords.AttrGarretraTableServer) == 0 || string.Compare(serviceTypeName, KeyWords.AttrTableServer) == 0)
 			{
 				return (ServiceType.GARRETRA_TABLE_SERVER);
 			}
@@ -140,7 +140,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			if (type == ServiceType.GARRETRA_TABLE_SERVER)
 			{
-				return ("SERVER");
+				return (KeyWords.AttrGarretraTableServer);
 			}
 			return (type.ToString());
 		}
@@ -216,7 +216,7 @@ namespace FendeVel.Platform.FedServer
 			dataRow[Mapping.s_format] = dsn.Format;
 			// Every data source written through this method is stored with the type "CONNECT",
 			// whatever the object holds.
-			dataRow[Mapping.s_dsn_type] = "CONNECT";
+			dataRow[Mapping.s_dsn_type] = KeyWords.Connect;
 			// Mirrors the read side. With an OWNER column only the name is written; otherwise both
 			// OWNER_NAME and OWNER_ID are written.
 			if(dataRow.Table.Columns.Contains(Mapping.s_owner))

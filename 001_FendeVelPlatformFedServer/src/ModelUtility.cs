@@ -21,7 +21,7 @@ namespace FendeVel.Platform.FedServer
         /// </summary>
         internal static string ToString(Boolean flag)
         {
-            return flag ? "YES" : "NO";
+            return flag ? KeyWords.AttrYes : KeyWords.AttrNo;
         }
         #endregion
 

@@ -175,7 +175,7 @@ namespace FendeVel.Platform.FedServer
 
                     InitPrivilegeItems();
 
-                    Notify("entityType");
+                    Notify(Attr.EntityType);
                 }
             }
         }
@@ -278,7 +278,7 @@ namespace FendeVel.Platform.FedServer
             {
                 mGrantee = value;
 
-                Notify("grantee");
+                Notify(Attr.Grantee);
             }
         }
 

@@ -88,7 +88,7 @@ namespace FendeVel.Platform.FedServer
             set
             {
                 this.mUserName = value;
-                Notify("userName");
+                Notify(Attr.UserName);
             }
         }
 
@@ -104,14 +104,14 @@ namespace FendeVel.Platform.FedServer
         /// </summary>
         public string PrimaryPath
         {
-            get { return this.Config.ValueOf("PRIMARYPATH"); }
+            get { return this.Config.ValueOf(KeyWords.AttrPrimaryPath); }
             set
             {
                 // A null value is stored as an empty string.
                 if (string.IsNullOrEmpty(value))
                     value = string.Empty;
 
-                this.Config.Set("PRIMARYPATH", value);
+                this.Config.Set(KeyWords.AttrPrimaryPath, value);
             }
         }
 

@@ -76,14 +76,14 @@ namespace FendeVel.Platform.FedServer
                 // dropped even when the item has one.
                 if (AdminHub.IsEnterprise && item.HasDomain)
                 {
-                    phraseDomain = String.Format("{0} \"{1}\"", "DOMAIN", Attr.DoubleUpDouble(item.Domain));
+                    phraseDomain = String.Format("{0} \"{1}\"", KeyWords.AttrDomain, Attr.DoubleUpDouble(item.Domain));
                 }
 
                 // CATALOG is sent only when the catalog changed, so an unchanged main catalog is
                 // not re-issued.
                 if (item.HasMainCatalog && item.HasCatalogChanged && !String.IsNullOrEmpty(item.Catalog))
                 {
-                    phraseCat = String.Format("{0} \"{1}\"", "CATALOG", Attr.DoubleUpDouble(item.Catalog));
+                    phraseCat = String.Format("{0} \"{1}\"", KeyWords.AttrCatalog, Attr.DoubleUpDouble(item.Catalog));
                 }
 
                 // Doubled braces in the format string emit literal braces around the list. For
@@ -116,7 +116,7 @@ namespace FendeVel.Platform.FedServer
 
             if (item != null)
             {
-                String phraseConnect = "CONNECT";
+                String phraseConnect = KeyWords.Connect;
                 // Description is trimmed, so a whitespace-only description counts as empty and
                 // DESC is omitted.
                 String _desc = item.Description.Trim();

@@ -85,15 +85,15 @@ namespace FendeVel.Platform.FedServer
                 var versionClause = string.Empty;
 
                 if (!string.IsNullOrEmpty(ds.Version))
-                    versionClause = string.Format("{0} '{1}'", "VERSION", Attr.DoubleUpSingle(ds.Version));
+                    versionClause = string.Format("{0} '{1}'", KeyWords.AttrVersion, Attr.DoubleUpSingle(ds.Version));
 
                 // The DOMAIN clause is added only on an enterprise hub and only when the service
                 // has a domain.
                 if (this.AdminHub.IsEnterprise && ds.HasDomain)
-                    domainClause = string.Format("{0} \"{1}\"", "DOMAIN", Attr.DoubleUpDouble(ds.Domain));
+                    domainClause = string.Format("{0} \"{1}\"", KeyWords.AttrDomain, Attr.DoubleUpDouble(ds.Domain));
 
                 if (ds.HasMainCatalog && (!string.IsNullOrEmpty(ds.Catalog)))
-                    catalogClause = string.Format("{0} \"{1}\"", "CATALOG", Attr.DoubleUpDouble(ds.Catalog));
+                    catalogClause = string.Format("{0} \"{1}\"", KeyWords.AttrCatalog, Attr.DoubleUpDouble(ds.Catalog));
 
                 var serverType = DataService.ServiceTypeToString(ds.ServiceType);
                 var config = this.Item.Config.ToBNFString();
@@ -150,7 +150,7 @@ namespace FendeVel.Platform.FedServer
             var dsn = this.Item as DataSource;
             if (dsn != null)
             {
-                var connectClause = "CONNECT";
+                var connectClause = KeyWords.Connect;
                 // Description is trimmed, so a description made only of blanks gives the form
                 // without a DESC clause.
                 var description = dsn.Description.Trim();

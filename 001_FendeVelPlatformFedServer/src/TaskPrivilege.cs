@@ -323,7 +323,7 @@ namespace FendeVel.Platform.FedServer
 			
 			if (typePrivilege == PrivilegeType.None)
 			    {
-			        grantType = "REVOKE";
+			        grantType = KeyWords.AttrRevoke;
 			        from = "FROM";
 			    }
 			    
@@ -356,7 +356,7 @@ namespace FendeVel.Platform.FedServer
 				
 				if (typePrivilege == PrivilegeType.None)
 				    {
-				        grantType = "REVOKE";
+				        grantType = KeyWords.AttrRevoke;
 				        from = "FROM";
 				    }
 				    
@@ -477,7 +477,7 @@ namespace FendeVel.Platform.FedServer
 
 			// The entity name "__SERVER__" marks server-wide privileges, which are then built with
 			// ON SERVER.
-			if (string.Compare(this.Privilege.EntityName, "__SERVER__") == 0)
+			if (string.Compare(this.Privilege.EntityName, KeyWords.AttrDataHubServiceName) == 0)
 			{
 				this.Privilege.EntityType = ItemType.FedServerConnect;
 			}

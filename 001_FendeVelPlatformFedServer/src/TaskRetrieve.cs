@@ -112,7 +112,7 @@ namespace FendeVel.Platform.FedServer
 				// Only a GARRETRA_TABLE_SERVER entry named "__SERVER__" is dropped. A service of
 				// another type with that name is kept.
 				if ( ds.ServiceType != ServiceType.GARRETRA_TABLE_SERVER
-					|| !ds.Name.Equals( "__SERVER__" ) )
+					|| !ds.Name.Equals( KeyWords.AttrDataHubServiceName ) )
 				{
 					ds.SetDataHub( AdminHub );
 					AdminHub.DataServices.Add( ds );
@@ -131,11 +131,11 @@ namespace FendeVel.Platform.FedServer
 			{
 				string config = string.Empty;
 				// Handle special server
-				config = Extract( ConfigList, "__SERVER__" );
+				config = Extract( ConfigList, KeyWords.AttrDataHubServiceName );
 				if ( !string.IsNullOrEmpty( config ) )
 				{
 					// The "__SERVER__" rows configure the hub itself, not a listed service.
-					AdminHub.Config = new FendeVel.Platform.General.ConfigProperty() { Key = "OPTIONS", Value = config };
+					AdminHub.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
 				}
 
 				// Handle each data service
@@ -145,7 +145,7 @@ namespace FendeVel.Platform.FedServer
 					// A service with no matching rows keeps its existing config and snapshot.
 					if ( !string.IsNullOrEmpty( config ) )
 					{
-						ds.Config = new FendeVel.Platform.General.ConfigProperty() { Key = "OPTIONS", Value = config };
+						ds.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
 						ds.Config.ClearAllNew();
 						// The snapshot is taken after ClearAllNew, so it reflects the cleared
 						// states.
@@ -179,7 +179,7 @@ namespace FendeVel.Platform.FedServer
 					config = Extract( ConfigList, ds.Name );
 					if ( !string.IsNullOrEmpty( config ) )
 					{
-						ds.Config = new FendeVel.Platform.General.ConfigProperty() { Key = "OPTIONS", Value = config };
+						ds.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
 						ds.Config.ClearAllNew();
 						ds.StoreConfig();
 					}
@@ -196,7 +196,7 @@ namespace FendeVel.Platform.FedServer
 			{
 				config = Extract( ConfigList, ds.Name );
 				// Every data source gets a Content, empty when no rows match its name.
-				ds.Content = new FendeVel.Platform.General.ConfigProperty() { Key = "CONTENT", Value = config };
+				ds.Content = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrContent, Value = config };
 				ds.Content.ClearAllNew();
 			}
 		}
@@ -252,7 +252,7 @@ namespace FendeVel.Platform.FedServer
 					config = Extract( ConfigList, item.Name );
 					if ( !string.IsNullOrEmpty( config ) )
 					{
-						item.Config = new FendeVel.Platform.General.ConfigProperty() { Key = "OPTIONS", Value = config };
+						item.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
 						item.Config.ClearAllNew();
 						item.StoreConfig();
 					}
@@ -284,7 +284,7 @@ namespace FendeVel.Platform.FedServer
 					config = Extract(ConfigList, schema.Name);
 					if (!string.IsNullOrEmpty(config))
 					{
-						schema.Config = new FendeVel.Platform.General.ConfigProperty() { Key = "OPTIONS", Value = config };
+						schema.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
 						schema.Config.ClearAllNew();
 						schema.StoreConfig();
 					}

@@ -74,7 +74,7 @@ namespace FendeVel.Platform.FedServer
 				    && value != mExpireDate)
 				{
 					mExpireDate = value;
-					Notify("expireDate");
+					Notify(Attr.ExpireDate);
 				}
 			}
 		}
@@ -94,7 +94,7 @@ namespace FendeVel.Platform.FedServer
 			set
 			{
 				mUserType = value;
-				Notify("userType");
+				Notify(Attr.UserType);
 			}
 		}
 
@@ -305,17 +305,17 @@ namespace FendeVel.Platform.FedServer
 
 		public static bool IsSystemUser(string name)
 		{
-			return string.Compare("SYSTEM", name) == 0;
+			return string.Compare(KeyWords.AttrSystem, name) == 0;
 		}
 
 		public static bool IsGroupPublic(string name)
 		{
-			return string.Compare("PUBLIC", name) == 0;
+			return string.Compare(KeyWords.AttrPublic, name) == 0;
 		}
 
 		public static bool IsGroupUsers(string name)
 		{
-			return string.Compare("USERS", name) == 0;
+			return string.Compare(KeyWords.AttrUsers, name) == 0;
 		}
 
 		/// <summary>

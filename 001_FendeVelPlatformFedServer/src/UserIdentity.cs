@@ -19,7 +19,7 @@ namespace FendeVel.Platform.FedServer
 		public string UserName
 		{
 			get { return mUserName; }
-			set { mUserName = value; Notify("userName"); }
+			set { mUserName = value; Notify(Attr.UserName); }
 		}
 
 		private string mDomain;
@@ -30,7 +30,7 @@ namespace FendeVel.Platform.FedServer
 		public string Domain
 		{
 			get { return mDomain; }
-			set { mDomain = value; Notify("domain"); }
+			set { mDomain = value; Notify(Attr.Domain); }
 		}
 
 		private string mUserID;
@@ -40,7 +40,7 @@ namespace FendeVel.Platform.FedServer
 		public string UserID
 		{
 			get { return mUserID; }
-			set { mUserID = value; Notify("userID"); }
+			set { mUserID = value; Notify(Attr.UserID); }
 		}
 
 		private string mPassword;
@@ -50,7 +50,7 @@ namespace FendeVel.Platform.FedServer
 		public string Password
 		{
 			get { return mPassword; }
-			set { mPassword = value; Notify("password"); }
+			set { mPassword = value; Notify(Attr.Password); }
 		}
 
 		private bool mIsAdministrator;
@@ -64,7 +64,7 @@ namespace FendeVel.Platform.FedServer
 		public bool IsAdministrator
 		{
 			get { return mIsAdministrator; }
-			set { mIsAdministrator = value; Notify("isAdministrator"); }
+			set { mIsAdministrator = value; Notify(Attr.IsAdministrator); }
 		}
 
 		/// <summary>
@@ -74,7 +74,7 @@ namespace FendeVel.Platform.FedServer
 		public Credentials Credentials
 		{
 			get { return mCredentials; }
-			set { mCredentials = value; Notify("credentials"); }
+			set { mCredentials = value; Notify(Attr.Credentials); }
 		}
 		private Credentials mCredentials;
 		#endregion
@@ -96,7 +96,7 @@ namespace FendeVel.Platform.FedServer
 		{
 			// This comparison is ordinal and case-sensitive, so only the exact name "SYSTEM"
 			// matches.
-			get { return string.Compare(UserName, "SYSTEM") == 0; }
+			get { return string.Compare(UserName, KeyWords.AttrSystem) == 0; }
 		}
 
 		/// <summary>

@@ -70,15 +70,15 @@ namespace FendeVel.Platform.FedServer
         /// <summary>
         /// DataService name.
         /// </summary>
-        public string DataServiceName { get { return mDataServiceName; } set { mDataServiceName = value; Notify("dataServiceName"); } }
+        public string DataServiceName { get { return mDataServiceName; } set { mDataServiceName = value; Notify(Attr.DataServiceName); } }
         /// <summary>
         /// User identifier.
         /// </summary>
-        public string UserID { get { return mUserID; } set { mUserID = value; Notify("userID"); } }
+        public string UserID { get { return mUserID; } set { mUserID = value; Notify(Attr.UserID); } }
         /// <summary>
         /// Who owns these objects.
         /// </summary>
-        public string Owner { get { return mOwner; } set { mOwner = value; Notify("owner"); } }
+        public string Owner { get { return mOwner; } set { mOwner = value; Notify(Attr.Owner); } }
         /// <inheritdoc/>
         public override string ParentName { get { return String.Format("{0}.{1}", DataServiceName, UserID); } }
         #endregion
