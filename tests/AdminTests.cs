@@ -42,7 +42,6 @@ namespace FendeVel.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
-        // A2
         [Fact]
         public void OpenCloseAndSwapNotify()
         {
@@ -94,7 +93,6 @@ namespace FendeVel.Tests
             return fresh;
         }
 
-        // A3-A9
         [Fact]
         public void CreateLoadAlterRenameAndDeleteItems()
         {
@@ -188,7 +186,6 @@ namespace FendeVel.Tests
             Assert.Null(fresh.FindDataSource(dsn));
         }
 
-        // A1
         [Fact]
         public void ServerListKeepsRegistersAndReloadsServers()
         {
@@ -232,7 +229,6 @@ namespace FendeVel.Tests
             Assert.Empty(list);
         }
 
-        // A12
         [Fact]
         public void ServerOptionsAreSetAndDropped()
         {
@@ -255,7 +251,6 @@ namespace FendeVel.Tests
             Assert.DoesNotContain(again.DataServices, d => d.Name == "__SERVER__");
         }
 
-        // A13
         [Fact]
         public void AdHocSqlFillsResultsAndReloadsAfterDdl()
         {
@@ -277,7 +272,6 @@ namespace FendeVel.Tests
             Assert.Contains("Syntax error", notices.Last().Message);
         }
 
-        // A14
         [Fact]
         public void IdentityAndRoles()
         {

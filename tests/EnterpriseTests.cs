@@ -6,7 +6,6 @@ using Xunit;
 
 namespace FendeVel.Tests
 {
-    // A15, A16
     public class EnterpriseTests : IClassFixture<AdminServer>
     {
         private readonly AdminServer mServer;

@@ -7,7 +7,6 @@ using Xunit;
 
 namespace FendeVel.Tests
 {
-    // A17
     public class ModelTests
     {
         [Fact]

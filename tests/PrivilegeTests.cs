@@ -6,7 +6,6 @@ using Xunit;
 
 namespace FendeVel.Tests
 {
-    // A10, A11
     public class PrivilegeTests : IClassFixture<AdminServer>
     {
         private readonly AdminServer mServer;

@@ -21,7 +21,7 @@ namespace FendeVel.Platform.FedServer
 
 		[NonSerialized]
 
-		private System.ComponentModel.PropertyChangedEventHandler h = null;
+		private System.ComponentModel.PropertyChangedEventHandler mPropertyChanged = null;
 
 		#region Constructors
 
@@ -613,17 +613,17 @@ namespace FendeVel.Platform.FedServer
 			// Add and remove lock on this instance so concurrent subscriptions do not lose
 			// handlers.
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			add { h += value; }
+			add { mPropertyChanged += value; }
 
 			[System.Runtime.CompilerServices.MethodImpl( System.Runtime.CompilerServices.MethodImplOptions.Synchronized )]
-			remove { h -= value; }
+			remove { mPropertyChanged -= value; }
 		}
 
 		protected void Notify( string property )
 		{
 			// The handler is read once into a local, so a concurrent remove cannot null it between
 			// the check and the call.
-			System.ComponentModel.PropertyChangedEventHandler notify = h;
+			System.ComponentModel.PropertyChangedEventHandler notify = mPropertyChanged;
 
 			if (notify != null)
 			{

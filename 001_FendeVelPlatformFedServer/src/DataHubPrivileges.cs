@@ -192,8 +192,7 @@ namespace FendeVel.Platform.FedServer
         /// </summary>
         public override int GetHashCode()
         {
-            int value = 23;
-            return value;
+            return 23;
         }
 
         #endregion Override Methods

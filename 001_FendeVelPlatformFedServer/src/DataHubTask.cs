@@ -116,7 +116,6 @@ namespace FendeVel.Platform.FedServer
 				} 
 				catch (DacException de) 
 				{
-					string msg = de.Message;
 					FedServerAdmin.Log("GetIdentity" ,de);
 				}
 
@@ -215,8 +214,7 @@ namespace FendeVel.Platform.FedServer
 				string sEn = en.ToUpper();
 				if (sqlUpper.Contains(sEn)) 
 				{
-					DDLType result = (DDLType) Enum.Parse(typeof(DDLType), en);
-					return result;
+					return (DDLType) Enum.Parse(typeof(DDLType), en);
 				}
 			}
 			return DDLType.None;
@@ -239,8 +237,7 @@ namespace FendeVel.Platform.FedServer
 				}
 			}
 			
-			EntityType  e = entity;
-			switch (e) 
+			switch (entity) 
 			{
 			case EntityType.SERVICE:
 				return ItemType.DataService;
@@ -308,10 +305,10 @@ namespace FendeVel.Platform.FedServer
 				dhArgs.Success = false;
 				
 				// the original sql for eobject and passwords, etc... the uppercased for checking language.
-				string dattr = ToUpper(sql);
+				string sqlUpper = ToUpper(sql);
 
-				dhArgs.ItemType = GetItemType(dattr);
-				dhArgs.DDLType = GetDDLType(dattr);
+				dhArgs.ItemType = GetItemType(sqlUpper);
+				dhArgs.DDLType = GetDDLType(sqlUpper);
 				// some special cases
 				if (ItemType.None == dhArgs.ItemType) 
 				{
@@ -327,10 +324,10 @@ namespace FendeVel.Platform.FedServer
 
 				// The hidden copy is made from the upper-cased text, so the reported Content is
 				// upper case outside quotes.
-				string sToken = StringUtil.ObscureValue(dattr, KeyWords.AttrPWD, true);
-				sToken = StringUtil.ObscureValue(sToken, KeyWords.AttrSHAREDLOGINPASSWORD, true);
+				string obscured = StringUtil.ObscureValue(sqlUpper, KeyWords.AttrPWD, true);
+				obscured = StringUtil.ObscureValue(obscured, KeyWords.AttrSHAREDLOGINPASSWORD, true);
 
-				dhArgs.Content = StringUtil.ObscureValue(sToken, KeyWords.AttrPASSWORD, true);
+				dhArgs.Content = StringUtil.ObscureValue(obscured, KeyWords.AttrPASSWORD, true);
 
 				FendeVel.Unity.DataAccess.DfxCommand sqlCommand = null;
 				dhArgs.Start();
@@ -466,10 +463,10 @@ namespace FendeVel.Platform.FedServer
 						sqlCommand = new DfxCommand();
 						sqlCommand.CommandText = view.Query;
 						sqlCommand.Connection = AdminHub.Connection;
-						DfxDataAdapter command = new DfxDataAdapter();
-						command.DfxCommand = sqlCommand;
-						command.TableName = view.InfoView.ToString();
-						rows = command.Fill(AdminHub.DataSet);
+						DfxDataAdapter adapter = new DfxDataAdapter();
+						adapter.DfxCommand = sqlCommand;
+						adapter.TableName = view.InfoView.ToString();
+						rows = adapter.Fill(AdminHub.DataSet);
 						// Success means no info messages were raised during the fill; row count
 						// does not decide it.
 						dhArgs.Success = AdminHub.InfoMessageArgs.IsEmpty;

@@ -294,8 +294,7 @@ namespace FendeVel.Platform.FedServer
 			{
 				return ServiceType.GARRETRA_TABLE_SERVER;
 			}
-			ServiceType serviceType = FendeVel.Platform.General.StringUtil.FromString<ServiceType>( serviceTypeName, ServiceType.None );
-			return serviceType;
+			return FendeVel.Platform.General.StringUtil.FromString<ServiceType>( serviceTypeName, ServiceType.None );
 		}
 
 		public static string ServiceTypeToString( ServiceType serviceType )
@@ -309,13 +308,13 @@ namespace FendeVel.Platform.FedServer
 
 		public static List<DriverType> GetDriverList( ServiceType serviceType )
 		{
-			List<DriverType> item;
+			List<DriverType> drivers;
 			// A type without an entry yields a new empty list.
-			if ( !ServiceDrivers.TryGetValue( serviceType, out item ) )
+			if ( !ServiceDrivers.TryGetValue( serviceType, out drivers ) )
 			{
-				item = new List<DriverType>();
+				drivers = new List<DriverType>();
 			}
-			return item;
+			return drivers;
 		}
 
 		/// <summary>

@@ -363,7 +363,6 @@ namespace FendeVel.Platform.FedServer
             }
             set
             {
-                bool b = GarretraSecurity;
                 Config.Set(KeyWords.AttrGarretraSecurity, ModelUtility.ToString(value));
             }
         }

@@ -59,7 +59,7 @@ namespace FendeVel.Platform.FedServer
             return connValue;
         }
         #endregion
-        #region FUil connection
+        #region Full connection
         public ConfigProperty GetConnectionAttr()
         {
             string server = Server;
@@ -238,11 +238,9 @@ namespace FendeVel.Platform.FedServer
                 // stored forms are decoded the same way as elsewhere.
                 if (null != userKey && null != passKey)
                 {
-                    DFDataSource dfds = (FendeVel.Unity.DataAccess.DFDataSource)IxroRel.GetDataSource();
-                    string userName = dfds.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrUID);
-                    string pwdName = dfds.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrPWD);
-                    loginCredentials.UserID = userName;
-                    loginCredentials.Password = pwdName;
+                    IDFDataSource dataSource = IxroRel.GetDataSource();
+                    loginCredentials.UserID = dataSource.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrUID);
+                    loginCredentials.Password = dataSource.GetConnectStringElement(ConnectedConnectString, KeyWords.AttrPWD);
 
                     // Incomplete user and password fall back to SSPI.
                     if (!loginCredentials.IsValid)
@@ -312,8 +310,6 @@ namespace FendeVel.Platform.FedServer
             LastUse = DateTime.MinValue;
             LoginTime = DateTime.MinValue;
             LastVerified = DateTime.MinValue;
-            Conopts = string.Empty;
-            // The empty assignment above is overwritten; the default CONOPTS is this value.
             Conopts = "DRIVER=SYSCAT";
             SetDataHub(this);
             mConnectedConnect = string.Empty;

@@ -407,7 +407,7 @@ namespace FendeVel.Platform.FedServer
 					DataSourceEntry dse = item.CreateDataSourceEntry(true);
 					dse.DeleteRegisteredDSN();
 					
-					((DataHubItem)item).Assign((DataHubItem)fsConnect);
+					item.Assign(fsConnect);
 					
 					dse = item.CreateDataSourceEntry();
 					dse.CreateRegisteredDSN();

@@ -103,8 +103,8 @@ namespace FendeVel.Platform.FedServer
 
 		internal static List<DataService> GetDataServices(DataTable dataTable)
 		{
-			// Serialised on s_this, so only one thread builds a data service list at a time.
-			lock (s_this)
+			// Serialised on s_lock, so only one thread builds a data service list at a time.
+			lock (s_lock)
 			{
 				List<DataService> dataServices = new List<DataService>();
 				if (dataTable != null)
@@ -584,7 +584,7 @@ namespace FendeVel.Platform.FedServer
 			return (item);
 		}
 
-		internal static void SetDataRow(DataRow dataRow, PrivilegeItem user)
+		internal static void SetDataRow(DataRow dataRow, PrivilegeItem item)
 		{
 		}
 
@@ -625,7 +625,7 @@ namespace FendeVel.Platform.FedServer
 		/// <summary>
 		/// Lock object for GetDataServices.
 		/// </summary>
-		private static object s_this = new object();
+		private static object s_lock = new object();
 	}
 
 }

@@ -258,11 +258,10 @@ namespace FendeVel.Platform.FedServer
         /// </summary>
         public override string ToString()
         {
-            var s = string.Format("[{0}] '{1}' {2} Grantor: {3}",
+            return string.Format("[{0}] '{1}' {2} Grantor: {3}",
                         GetPrivilegeName(this.PrivilegeName),
                         GetPrivilegeType(this.PrivilegeType),
                         this.Status, this.Grantor);
-            return s;
         }
 
         #endregion

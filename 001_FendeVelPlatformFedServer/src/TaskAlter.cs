@@ -119,18 +119,18 @@ namespace FendeVel.Platform.FedServer
                 String phraseConnect = KeyWords.Connect;
                 // Description is trimmed, so a whitespace-only description counts as empty and
                 // DESC is omitted.
-                String _desc = item.Description.Trim();
+                String description = item.Description.Trim();
                 String phraseContent = item.Content.Value;
                 // CompareConfig runs before ToBNFString, so the config list reflects the
                 // comparison.
                 item.CompareConfig();
                 String phraseConfig = item.Config.ToBNFString();
 
-                if (_desc.Length > 0)
+                if (description.Length > 0)
                 {
                     // The description goes inside single quotes, so its single quotes are doubled.
                     // Names go inside double quotes, so their double quotes are doubled.
-                    Sql = String.Format("ALTER DSN \"{0}\" DESC '{1}' {2}", Attr.DoubleUpDouble(item.Name), Attr.DoubleUpSingle(_desc), phraseConnect);
+                    Sql = String.Format("ALTER DSN \"{0}\" DESC '{1}' {2}", Attr.DoubleUpDouble(item.Name), Attr.DoubleUpSingle(description), phraseConnect);
                 }
                 else
                 {

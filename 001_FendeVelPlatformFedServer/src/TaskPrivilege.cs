@@ -48,7 +48,7 @@ namespace FendeVel.Platform.FedServer
 		/// </summary>
 		private static bool IsValid(ItemType itemType)
 		{
-			bool isValid = itemType switch
+			return itemType switch
 			{
 				ItemType.DataService => true,
 				ItemType.Catalog     => true,
@@ -57,7 +57,6 @@ namespace FendeVel.Platform.FedServer
 				ItemType.User        => true,
 				_ => false,
 			};
-		    return isValid;	
 		}
 
 		/// <summary>
@@ -292,9 +291,9 @@ namespace FendeVel.Platform.FedServer
 		{
 			var itemCount = 0;
 			var nameList = new System.Text.StringBuilder();
-			foreach (var items in privilege.PrivilegeItems)
+			foreach (var entry in privilege.PrivilegeItems)
 			{
-				var item = items.Value;
+				var item = entry.Value;
 				if (item.Changed 
 				    && item.PrivilegeType == privType)
 				{
@@ -381,9 +380,9 @@ namespace FendeVel.Platform.FedServer
 		{
 			if (this.Privilege != null)
 			{
-				foreach (var privilegeItems in this.Privilege.PrivilegeItems)
+				foreach (var entry in this.Privilege.PrivilegeItems)
 				{
-					var privilegeItem = privilegeItems.Value;
+					var privilegeItem = entry.Value;
 					// Only changed items of the submitted type are affected: on success they keep
 					// the new state, on failure they go back to the stored original.
 					if (privilegeItem.PrivilegeType == privType && privilegeItem.Changed)

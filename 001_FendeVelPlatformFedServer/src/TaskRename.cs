@@ -97,30 +97,30 @@ namespace FendeVel.Platform.FedServer
 		{
 			// Example: ALTER DATA SERVICE "old" RENAME TO "new", with each name first passed
 			// through Attr.DoubleUpDouble.
-			Sql = string.Format( "ALTER DATA SERVICE \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( ( NewName ) ) );
+			Sql = string.Format( "ALTER DATA SERVICE \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( NewName ) );
 		}
 
 		private void PrepareCatalog()
 		{
-			Sql = string.Format( "ALTER CATALOG \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( ( NewName ) ) );
+			Sql = string.Format( "ALTER CATALOG \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( NewName ) );
 		}
 
 		private void PrepareSchema()
 		{
-			Schema ds = Item as Schema;
+			Schema schema = Item as Schema;
 			// A non-Schema item leaves Sql as InitSql left it.
-			if (null != ds)
+			if (null != schema)
 			{
 				// Schemas are qualified by their catalog, as in ALTER SCHEMA "cat"."old" RENAME TO
 				// "new".
-				Sql = string.Format( "ALTER SCHEMA \"{0}\".\"{1}\" RENAME TO \"{2}\"", Attr.DoubleUpDouble( ds.CatalogName ), 
-					Attr.DoubleUpDouble( ds.Name ), Attr.DoubleUpDouble( ( NewName ) ) );
+				Sql = string.Format( "ALTER SCHEMA \"{0}\".\"{1}\" RENAME TO \"{2}\"", Attr.DoubleUpDouble( schema.CatalogName ), 
+					Attr.DoubleUpDouble( schema.Name ), Attr.DoubleUpDouble( NewName ) );
 			}
 		}
 
 		private void PrepareDataSource()
 		{
-			Sql = string.Format( "ALTER DSN \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( ( NewName ) ) );
+			Sql = string.Format( "ALTER DSN \"{0}\" RENAME TO \"{1}\"", Attr.DoubleUpDouble( Item.Name ), Attr.DoubleUpDouble( NewName ) );
 			// Appended with no separator, so RolePhrase must supply its own leading space.
 			Sql += AdminHub.RolePhrase;
 		}

@@ -50,10 +50,10 @@ namespace FendeVel.Platform.FedServer
 				// skips the apply below.
 				Table = AdminHub.DataSet.Tables[infoView.ToString()];
 			}
-			catch (Exception execute)
+			catch (Exception e)
 			{
 				Table = null;
-				FedServerAdmin.Log("Apply", execute);
+				FedServerAdmin.Log("Apply", e);
 			}
 			if (Valid && Table != null)
 			{
@@ -126,12 +126,12 @@ namespace FendeVel.Platform.FedServer
 		/// </summary>
 		private void ApplyConfigDataServices()
 		{
-			List<FendeVel.Platform.FedServer.Config> ConfigList = Mapping.GetConfig( Table, ItemType.DataService );
-			if ( (null != ConfigList) && (ConfigList.Count > 0) )
+			List<FendeVel.Platform.FedServer.Config> configList = Mapping.GetConfig( Table, ItemType.DataService );
+			if ( (null != configList) && (configList.Count > 0) )
 			{
 				string config = string.Empty;
 				// Handle special server
-				config = Extract( ConfigList, KeyWords.AttrDataHubServiceName );
+				config = Extract( configList, KeyWords.AttrDataHubServiceName );
 				if ( !string.IsNullOrEmpty( config ) )
 				{
 					// The "__SERVER__" rows configure the hub itself, not a listed service.
@@ -141,7 +141,7 @@ namespace FendeVel.Platform.FedServer
 				// Handle each data service
 				foreach ( DataService ds in AdminHub.DataServices )
 				{
-					config = Extract( ConfigList, ds.Name );
+					config = Extract( configList, ds.Name );
 					// A service with no matching rows keeps its existing config and snapshot.
 					if ( !string.IsNullOrEmpty( config ) )
 					{
@@ -170,13 +170,13 @@ namespace FendeVel.Platform.FedServer
 		
 		private void ApplyConfigDsns()
 		{
-			List<FendeVel.Platform.FedServer.Config> ConfigList = Mapping.GetConfig( Table, ItemType.DataSource );
-			if ( (null != ConfigList) && (ConfigList.Count > 0) )
+			List<FendeVel.Platform.FedServer.Config> configList = Mapping.GetConfig( Table, ItemType.DataSource );
+			if ( (null != configList) && (configList.Count > 0) )
 			{
 				string config = string.Empty;
 				foreach ( DataSource ds in AdminHub.DataSources )
 				{
-					config = Extract( ConfigList, ds.Name );
+					config = Extract( configList, ds.Name );
 					if ( !string.IsNullOrEmpty( config ) )
 					{
 						ds.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
@@ -190,11 +190,11 @@ namespace FendeVel.Platform.FedServer
 		public void ApplyDsnContent()
 		{
 			AdminHub.Loaded.DataSourceContent = true;
-			List<FendeVel.Platform.FedServer.Config> ConfigList = Mapping.GetDsnContent( Table );
+			List<FendeVel.Platform.FedServer.Config> configList = Mapping.GetDsnContent( Table );
 			string config;
 			foreach (DataSource ds in AdminHub.DataSources)
 			{
-				config = Extract( ConfigList, ds.Name );
+				config = Extract( configList, ds.Name );
 				// Every data source gets a Content, empty when no rows match its name.
 				ds.Content = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrContent, Value = config };
 				ds.Content.ClearAllNew();
@@ -243,13 +243,13 @@ namespace FendeVel.Platform.FedServer
 		
 		private void ApplyConfigCatalogs()
 		{
-			List<FendeVel.Platform.FedServer.Config> ConfigList = Mapping.GetConfig( Table, ItemType.Catalog );
-			if ( (null != ConfigList) && (ConfigList.Count > 0) )
+			List<FendeVel.Platform.FedServer.Config> configList = Mapping.GetConfig( Table, ItemType.Catalog );
+			if ( (null != configList) && (configList.Count > 0) )
 			{
 				string config = string.Empty;
 				foreach ( Catalog item in AdminHub.Catalogs)
 				{
-					config = Extract( ConfigList, item.Name );
+					config = Extract( configList, item.Name );
 					if ( !string.IsNullOrEmpty( config ) )
 					{
 						item.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };
@@ -275,13 +275,13 @@ namespace FendeVel.Platform.FedServer
 
 		private void ApplyConfigSchemas()
 		{
-			List<FendeVel.Platform.FedServer.Config> ConfigList = Mapping.GetConfig( Table, ItemType.Schema );
-			if ((null != ConfigList) && (ConfigList.Count > 0))
+			List<FendeVel.Platform.FedServer.Config> configList = Mapping.GetConfig( Table, ItemType.Schema );
+			if ((null != configList) && (configList.Count > 0))
 			{
 				string config = string.Empty;
 				foreach (Schema schema in AdminHub.Schemas)
 				{
-					config = Extract(ConfigList, schema.Name);
+					config = Extract(configList, schema.Name);
 					if (!string.IsNullOrEmpty(config))
 					{
 						schema.Config = new FendeVel.Platform.General.ConfigProperty() { Key = KeyWords.AttrOptions, Value = config };

@@ -34,11 +34,8 @@ namespace FendeVel.Platform.FedServer
 		internal static bool IsValidExpireDate(DateTime date)
 		{
 			// The lower bound is exclusive and the upper bound is inclusive.
-			bool valid
-				= date > MinExpireDate
+			return date > MinExpireDate
 				  && date <= MaxExpireDate;
-
-			return valid;
 		}
 
 		private const bool DefaultNeverExpires = true;

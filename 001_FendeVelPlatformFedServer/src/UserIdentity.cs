@@ -160,7 +160,7 @@ namespace FendeVel.Platform.FedServer
 		}
 
 		[NonSerialized()]
-		private PropertyChangedEventHandler mPropertyChangedEventHandler_;
+		private PropertyChangedEventHandler mPropertyChanged;
 
 		/// <summary>
 		/// Raised when a property changes.
@@ -173,7 +173,7 @@ namespace FendeVel.Platform.FedServer
 				// so a handler removed during a raise cannot make it null.
 				lock (this)
 				{
-					mPropertyChangedEventHandler_ += value;
+					mPropertyChanged += value;
 				}
 			}
 
@@ -181,7 +181,7 @@ namespace FendeVel.Platform.FedServer
 			{
 				lock (this)
 				{
-					mPropertyChangedEventHandler_ -= value;
+					mPropertyChanged -= value;
 				}
 			}
 		}
@@ -191,10 +191,10 @@ namespace FendeVel.Platform.FedServer
 		/// </summary>
 		protected void Notify(string property)
 		{
-			var propertyChangedEventHandler_ = mPropertyChangedEventHandler_;
-			if (propertyChangedEventHandler_ != null)
+			var handler = mPropertyChanged;
+			if (handler != null)
 			{
-				propertyChangedEventHandler_(this, new PropertyChangedEventArgs(property));
+				handler(this, new PropertyChangedEventArgs(property));
 			}
 		}
 		#endregion

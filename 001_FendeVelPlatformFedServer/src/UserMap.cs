@@ -215,8 +215,7 @@ namespace FendeVel.Platform.FedServer
         {
             // A constant hash keeps equal mappings in the same bucket whatever fields they differ
             // in, at the cost of every UserMap colliding in hashed collections.
-            int hc = 23;
-            return hc;
+            return 23;
         }
         /// <summary>
         /// Full Compare implementation.
